@@ -164,7 +164,8 @@ namespace Principal
         private void AjustarRowEBubble(Panel row, Control bubble)
         {
             int largPainel = Math.Max(100, flpMensagens.ClientSize.Width - 30);
-            row.Width = largPainel;
+            // The row is AutoSize, so only a minimum keeps it at the panel's width.
+            row.MinimumSize = new Size(largPainel, 0);
 
             // Bubble capped at 70% of the row. Example: a 400-pixel row gives 280.
             bubble.MaximumSize = new Size((int)(row.Width * 0.70), 0);

@@ -145,15 +145,15 @@ namespace Principal.Classes
             if (string.IsNullOrEmpty(txId) || !Regex.IsMatch(txId, "\\A[a-zA-Z0-9]{26,35}\\z"))
                 throw new ArgumentException("TXID inválido para a cobrança Pix Cielo.", nameof(txId));
 
-            var bearer = await ObterToken().ConfigureAwait(false);
             using (var requisicao = new HttpRequestMessage(metodo, urlPix + "/cob/" + txId))
             {
-                requisicao.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
                 requisicao.Headers.Accept.ParseAdd("application/json");
                 if (dados != null) requisicao.Content = Json(dados);
 
                 try
                 {
+                    var bearer = await ObterToken().ConfigureAwait(false);
+                    requisicao.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearer);
                     using (var resposta = await clientePix.SendAsync(requisicao).ConfigureAwait(false))
                     {
                         if (!resposta.IsSuccessStatusCode)

@@ -1,0 +1,2 @@
+-- Schema of the Principal database (SQL Server, T-SQL): the tables and columns that the screens
+-- in the build read and write, and the rows they need to exist beforehand.
