@@ -1,2 +1,80 @@
 -- Schema of the Principal database (SQL Server, T-SQL): the tables and columns that the screens
 -- in the build read and write, and the rows they need to exist beforehand.
+
+-- Contas PIX (TipoCliente = 'PIX') e demais clientes.
+CREATE TABLE Cliente (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Nome varchar(100) NOT NULL,
+    Apelido varchar(100),
+    TipoCliente varchar(20),
+    CodConta int,
+    NomeConta varchar(100),
+    TaxaCartao decimal(18,2),
+    CodPlanoContas varchar(20),
+    CodCentroCusto varchar(20),
+    CodFornecedor varchar(20),
+    TipoPIX varchar(20),
+    TipoChave varchar(20),
+    EmailMercadoPago varchar(100),
+    CPFMercadoPago varchar(20),
+    TokenMercadoPago varchar(500),
+    Ambiente varchar(20),
+    Inativo char(1) DEFAULT 'N',
+    DataHoraUltimaGravacao datetime,
+    UsuarioUltimaGravacao varchar(50)
+)
+GO
+-- Credenciais de cada PSP de uma conta PIX (uma linha por CodPIX = Cliente.Codigo).
+CREATE TABLE PIXCredenciais (
+    CodPIX int PRIMARY KEY,
+    ChavePIXInter varchar(500), ClienteIDInter varchar(500), ClienteSecretInter varchar(500),
+    ArquivoChavePrimariaInter varchar(500), ArquivoCertificadoInter varchar(500), ScopesInter varchar(500),
+    ClientIDAppLess varchar(500), ClientSecretAppLess varchar(500), SecretKeyAppLess varchar(500), ScopesAppLess varchar(500),
+    ChavePIXC6Bank varchar(500), ClientIDC6Bank varchar(500), ClientSecretC6Bank varchar(500),
+    ArquivoChavePrivadaC6Bank varchar(500), ArquivoCertificadoC6Bank varchar(500), ScopesC6Bank varchar(500),
+    TokenPagBank varchar(500),
+    ChavePIXSicredi varchar(500), ClientIDSicredi varchar(500), ClientSecretSicredi varchar(500),
+    ArquivoChavePrivadaSicredi varchar(500), ArquivoCertificadoSicredi varchar(500),
+    ChavePIXCielo varchar(500), ClientIDCielo varchar(500), ClientSecretCielo varchar(500),
+    ArquivoCertificadoCielo varchar(500), ArquivoChavePrivadaCielo varchar(500)
+)
+GO
+CREATE TABLE ContaBancaria (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Descricao varchar(100) NOT NULL,
+    Inativo char(1)
+)
+GO
+CREATE TABLE Fornecedor (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Nome varchar(100) NOT NULL,
+    Inativo char(1) DEFAULT 'N'
+)
+GO
+-- Plano de contas: código texto; as contas analíticas têm as posições 9 a 11 diferentes de zero.
+CREATE TABLE PlanoContas (
+    Codigo varchar(20) PRIMARY KEY,
+    Descricao varchar(100) NOT NULL
+)
+GO
+CREATE TABLE CentroCusto (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Descricao varchar(100) NOT NULL
+)
+GO
+CREATE TABLE ContaReceber (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodCliente int
+)
+GO
+-- Trilha de auditoria (Variaveis.InsereLog).
+CREATE TABLE Log (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Registro varchar(200),
+    Tela varchar(50),
+    Acao varchar(20),
+    Detalhe varchar(500),
+    Usuario varchar(50),
+    DataHora datetime
+)
+GO

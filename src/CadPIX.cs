@@ -448,6 +448,8 @@ namespace Principal
                     Close();
                 else
                     limpaTela();
+                // Handled here, so the code box's own Escape does not see it cleared and close.
+                e.Handled = true;
             }
             if (e.KeyCode == Keys.Return)
             {
@@ -723,7 +725,6 @@ namespace Principal
             cmbPSP.Text = "";
             txbCodigo.Enabled = true;
             txbCodigo.Text = "";
-            txbCodigo.Focus();
             txbDescricao.Text = "";
             txbCodConta.Text = "";
             txbNomeConta.Text = "";
@@ -761,7 +762,8 @@ namespace Principal
             txbClientSecretCielo.Text = "";
             txbArquvoCertificadoCielo.Text = "";
             txbChavePrivadaCielo.Text = "";
-
+            // Focus moves last, so a lookup box that loses it leaves with its text already cleared.
+            txbCodigo.Focus();
         }
 
         private void txbNomeConta_KeyDown(object sender, KeyEventArgs e)
@@ -773,8 +775,7 @@ namespace Principal
 
         private void toolLimpar_Click(object sender, EventArgs e)
         {
-            Principal.Aplicacoes.CobrancaPIXDinamico gerarCobranca = new Principal.Aplicacoes.CobrancaPIXDinamico("86", "2,00", 1);
-            gerarCobranca.ShowDialog();
+            limpaTela();
         }
 
         private void button16_Click(object sender, EventArgs e)
@@ -1398,12 +1399,19 @@ namespace Principal
 
         private void btnArquivoChavePrivadaC6Bank_Click(object sender, System.EventArgs e)
         {
-            txtArquivoChavePrivadaC6Bank.Text = OpenFile("Arquivos KEY (*.key)|*.key|Todos os Arquivos (*.*)|*.*");
+            var selecionado = OpenFile("Arquivos KEY (*.key)|*.key|Todos os Arquivos (*.*)|*.*");
+
+            // Only a confirmed choice replaces the stored path; cancelling keeps the current one.
+            if (!string.IsNullOrEmpty(selecionado))
+                txtArquivoChavePrivadaC6Bank.Text = selecionado;
         }
 
         private void btnArquivoCertificadoC6Bank_Click(object sender, System.EventArgs e)
         {
-            txtArquivoCertificadoC6Bank.Text = OpenFile("Arquivos CER (*.cer)|*.cer|Todos os Arquivos (*.*)|*.*");
+            var selecionado = OpenFile("Arquivos CER (*.cer)|*.cer|Todos os Arquivos (*.*)|*.*");
+
+            if (!string.IsNullOrEmpty(selecionado))
+                txtArquivoCertificadoC6Bank.Text = selecionado;
         }
 
         protected override void Dispose(bool disposing)

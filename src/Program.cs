@@ -13,11 +13,17 @@ namespace Principal
         [STAThread]
         static void Main(string[] args)
         {
-            parametros.usuario = ConfigurationManager.AppSettings["usuario"];
-            parametros.CodEmpresa = int.Parse(ConfigurationManager.AppSettings["CodEmpresa"]);
+            IniciarSessao();
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run((Form)Activator.CreateInstance(Type.GetType("Principal." + args[0], true)));
+        }
+
+        /// <summary>The logged-in user and company, from App.config.</summary>
+        internal static void IniciarSessao()
+        {
+            parametros.usuario = ConfigurationManager.AppSettings["usuario"];
+            parametros.CodEmpresa = int.Parse(ConfigurationManager.AppSettings["CodEmpresa"]);
         }
     }
 }

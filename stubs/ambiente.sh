@@ -1,5 +1,7 @@
-# Shared by ./start and tests/run: builds the stand-ins, starts them when their port is free, and
-# sets what Mono needs (the Windows time zone id that NFSeUtil asks for, mapped to its IANA zone).
+# Shared by ./start and tests/run: builds the stand-ins and starts them when their port is free,
+# and sets what Mono needs: the pt-BR culture of the program's users, and the Windows time zone id
+# that NFSeUtil asks for, mapped to its IANA zone.
+export LANG=pt_BR.UTF-8
 mkdir -p .run/tz
 ln -sf /usr/share/zoneinfo/America/Sao_Paulo ".run/tz/E. South America Standard Time"
 export TZDIR="$PWD/.run/tz"

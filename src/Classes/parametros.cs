@@ -8,5 +8,10 @@ namespace Principal
     {
         public static string usuario = "";
         public static int CodEmpresa;
+        /// <summary>Search dialogs: the code chosen (0 = none) and the text searched / chosen.</summary>
+        public static int codigo;
+        public static string pesquisa = "";
+        /// <summary>PesquisaPlanoContas: the plan code chosen ("" = none).</summary>
+        public static string codigoplanocontas = "";
     }
 }

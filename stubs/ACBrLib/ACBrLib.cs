@@ -7,3 +7,21 @@ namespace ACBrLib.BAL
     {
     }
 }
+
+namespace ACBrLib.PIXCD
+{
+    /// <summary>PIX dynamic-charge driver; nothing is sent to any PSP.</summary>
+    public class ACBrPIXCD : System.IDisposable
+    {
+        public ACBrPIXCD(string arquivoConfig, string chaveCrypt) { }
+
+        public ConfiguracaoPIXCD Config { get; } = new ConfiguracaoPIXCD();
+
+        public void Dispose() { }
+    }
+
+    public class ConfiguracaoPIXCD
+    {
+        public int ProxyPort { get; set; }
+    }
+}

@@ -39,6 +39,7 @@ namespace Principal.Tests
             pronto.Wait();
             alvo = controle;
             falha = erro;
+            Program.IniciarSessao();
         }
 
         public static void Executar(Action corpo, int segundos = 60)
@@ -61,8 +62,41 @@ namespace Principal.Tests
         }
 
         /// <summary>Value of a screen's private control or field, by its name in the code.</summary>
-        public static T Campo<T>(object tela, string nome) =>
-            (T)tela.GetType().GetField(nome, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(tela);
+        public static T Campo<T>(object tela, string nome)
+        {
+            for (var tipo = tela.GetType(); tipo != null; tipo = tipo.BaseType)
+            {
+                var campo = tipo.GetField(nome, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (campo != null) return (T)campo.GetValue(tela);
+            }
+            throw new MissingFieldException(tela.GetType().Name, nome);
+        }
+
+        /// <summary>A key pressed on the focused control, through the whole WinForms key path.</summary>
+        public static void Tecla(Control controle, Keys tecla)
+        {
+            var winforms = typeof(Control).Assembly;
+            var msg = winforms.GetType("System.Windows.Forms.Msg");
+            winforms.GetType("System.Windows.Forms.XplatUI")
+                .GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null)
+                .Invoke(null, new object[] { controle.Handle, Enum.ToObject(msg, 0x100), (IntPtr)(int)tecla, IntPtr.Zero });
+            Application.DoEvents();
+        }
+
+        /// <summary>Types a path into Mono's file dialog and confirms it.</summary>
+        public static void EscolherArquivo(Form dialogo, string caminho)
+        {
+            dialogo.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = caminho;
+            dialogo.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+        }
+
+        /// <summary>In a search dialog, selects the row whose first cell is codigo and confirms it.</summary>
+        public static void Escolher(Form pesquisa, object codigo)
+        {
+            var grade = Campo<DataGridView>(pesquisa, "dgvResultado");
+            grade.CurrentCell = grade.Rows.Cast<DataGridViewRow>().Single(r => r.Cells[0].Value.ToString() == codigo.ToString()).Cells[0];
+            Campo<Button>(pesquisa, "btnSelecionar").PerformClick();
+        }
 
         /// <summary>Calls a screen's private handler or method.</summary>
         public static object Chamar(object tela, string nome, params object[] args) =>
