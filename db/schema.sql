@@ -78,3 +78,20 @@ CREATE TABLE Log (
     DataHora datetime
 )
 GO
+-- Vínculo com a conta iFood do lojista: uma única linha (Codigo = 1), que a tela só atualiza.
+CREATE TABLE IfoodConfiguracao (
+    Codigo int PRIMARY KEY,
+    ClienteID varchar(200),
+    ClienteSecret varchar(200),
+    URL varchar(500),
+    Code varchar(100),
+    CodeAutorizacao varchar(100),
+    CodeVerificador varchar(500),
+    Token varchar(max),
+    RefreshToken varchar(max),
+    Validade varchar(20),
+    DataHoraGeracaoToken datetime
+)
+GO
+INSERT INTO IfoodConfiguracao (Codigo) VALUES (1)
+GO

@@ -20,3 +20,11 @@ iniciar_sqlserver() {
     nohup dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll "$1" "$2" db/schema.sql > ".run/sqlserver-$1.log" 2>&1 &
     esperar_porta "$1"
 }
+
+# iniciar_ifoodapi PORTA: the iFood authentication stand-in on http://127.0.0.1:PORTA/.
+iniciar_ifoodapi() {
+    porta_livre "$1" || return 0
+    dotnet build stubs/IfoodApi -nologo -v q > .run/build-ifoodapi.log || { cat .run/build-ifoodapi.log; return 1; }
+    nohup dotnet stubs/IfoodApi/bin/Debug/net10.0/IfoodApi.dll "$1" > ".run/ifoodapi-$1.log" 2>&1 &
+    esperar_porta "$1"
+}

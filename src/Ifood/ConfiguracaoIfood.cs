@@ -172,6 +172,8 @@ namespace Principal.Ifood
                 comando.ExecuteNonQuery();
 
                 conn.desconectar();
+                // Shows the generation date the database just set.
+                buscarConfiguracoes();
             }
             catch (Exception ex)
             {
