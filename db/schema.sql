@@ -62,9 +62,21 @@ CREATE TABLE CentroCusto (
     Descricao varchar(100) NOT NULL
 )
 GO
+-- Títulos a receber e a pagar; DataPagamento e ValorPago preenchidos na baixa.
 CREATE TABLE ContaReceber (
     Codigo int IDENTITY(1,1) PRIMARY KEY,
-    CodCliente int
+    CodCliente int,
+    CodEmp int,
+    DataPagamento datetime,
+    ValorPago decimal(18,2)
+)
+GO
+CREATE TABLE ContaPagar (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodFornecedor int,
+    CodEmp int,
+    DataPagamento datetime,
+    ValorPago decimal(18,2)
 )
 GO
 -- Trilha de auditoria (Variaveis.InsereLog).
@@ -94,4 +106,27 @@ CREATE TABLE IfoodConfiguracao (
 )
 GO
 INSERT INTO IfoodConfiguracao (Codigo) VALUES (1)
+GO
+-- Parâmetros do sistema: um valor texto por nome (BuscaParametros).
+CREATE TABLE Parametros (
+    Nome varchar(100) PRIMARY KEY,
+    Valor varchar(500)
+)
+GO
+-- Vendas: cabeçalho (VendaC) e itens (VendaD).
+CREATE TABLE VendaC (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodEmp int NOT NULL,
+    DataMovimento datetime NOT NULL
+)
+GO
+CREATE TABLE VendaD (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodigoVendaC int NOT NULL,
+    CodProduto int,
+    Quantidade decimal(18,3),
+    PrecoTotal decimal(18,2),
+    DescontoTotal decimal(18,2) DEFAULT 0,
+    PrecoCusto decimal(18,4) DEFAULT 0
+)
 GO

@@ -83,11 +83,11 @@ namespace Principal.Tests
             Application.DoEvents();
         }
 
-        /// <summary>Types a path into Mono's file dialog and confirms it.</summary>
+        /// <summary>Types a path into Mono's open or save file dialog and confirms it.</summary>
         public static void EscolherArquivo(Form dialogo, string caminho)
         {
             dialogo.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = caminho;
-            dialogo.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            dialogo.Controls.OfType<Button>().Single(b => b.Text == "Open" || b.Text == "Save").PerformClick();
         }
 
         /// <summary>In a search dialog, selects the row whose first cell is codigo and confirms it.</summary>
