@@ -130,3 +130,199 @@ CREATE TABLE VendaD (
     PrecoCusto decimal(18,4) DEFAULT 0
 )
 GO
+-- Empresas (lojas), numeradas de 1 a n; a sessão usa a empresa 1 (App.config).
+CREATE TABLE Empresa (
+    Codigo int PRIMARY KEY,
+    Fantasia varchar(100),
+    CNPJ varchar(14),
+    Telefone varchar(20)
+)
+GO
+INSERT INTO Empresa (Codigo, Fantasia) VALUES (1, 'LOJA 1')
+GO
+-- Parâmetros por empresa (BuscaParametroDinamico); criados com o valor padrão no primeiro uso.
+CREATE TABLE ParametroDinamico (
+    Nome varchar(100) NOT NULL,
+    CodEmp int NOT NULL,
+    Grupo varchar(50),
+    Descricao varchar(200),
+    Valor varchar(500),
+    PRIMARY KEY (Nome, CodEmp)
+)
+GO
+CREATE TABLE Secao (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Descricao varchar(100) NOT NULL
+)
+GO
+INSERT INTO Secao (Descricao) VALUES ('GERAL')
+GO
+-- Regras de tributação (cabeçalho).
+CREATE TABLE TributacaoC (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Descricao varchar(100) NOT NULL
+)
+GO
+CREATE TABLE NCM (
+    NCM varchar(10) PRIMARY KEY,
+    Descricao varchar(500)
+)
+GO
+CREATE TABLE Produto (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    Descricao varchar(120) NOT NULL,
+    DescricaoResumida varchar(60),
+    DescricaoCompleta varchar(500),
+    CodSecao varchar(10),
+    NomeSecao varchar(100),
+    Unidade varchar(6),
+    NCM varchar(10),
+    DescricaoNCM varchar(150),
+    CEST varchar(7),
+    CodTributacao varchar(10),
+    NomeTributacao varchar(100),
+    CSTPisCofins varchar(3),
+    CodCSTIBSCBC varchar(10),
+    CodClassificacaoTributaria varchar(10),
+    TipoProduto char(1),
+    Ativo char(1),
+    ProdutoBal char(1),
+    TipoBalanca varchar(1),
+    CodigoBalanca int,
+    DescricaoBalanca varchar(60),
+    ValidadeBalanca varchar(10),
+    PermiteDecimal char(1),
+    BotaoConsumer char(1),
+    DescricaoConsumer varchar(100),
+    UtilizaUsoContinuo char(1),
+    DiasUsoContinuo varchar(10),
+    EnviaForcaVendas char(1),
+    ImprimirFicha char(1),
+    Margem decimal(18,4),
+    MargemPrazo decimal(18,4),
+    QuantidadeEmbalagem decimal(18,3),
+    CodFabricante varchar(30),
+    CodFamilia varchar(10),
+    CodPontoImpressao varchar(10),
+    CodVasilhame varchar(10),
+    CodProdutoANP varchar(20),
+    DescricaoProdutoANP varchar(100),
+    Corredor varchar(20),
+    Prateleira varchar(20),
+    Marca varchar(50),
+    Modelo varchar(100),
+    Ano varchar(9),
+    Chassi varchar(17),
+    Motor varchar(50),
+    Frota varchar(30),
+    Versao varchar(100),
+    Cor varchar(30),
+    Imagem varbinary(max),
+    DataHoraUltimaGravacao datetime,
+    UsuarioUltimaGravacao varchar(50)
+)
+GO
+-- Preços por empresa; 1900-01-01 nas datas de promoção significa sem promoção.
+CREATE TABLE ProdutoPreco (
+    CodProduto int NOT NULL,
+    CodEmp int NOT NULL,
+    PrecoCusto decimal(18,4),
+    PrecoVenda decimal(18,2),
+    PrecoVendaPrazo decimal(18,2),
+    PrecoPromocao decimal(18,2),
+    DataInicioPromocao date,
+    DataFimPromocao date,
+    DiferencaGelado decimal(18,2),
+    CodPromocaoC int,
+    PRIMARY KEY (CodProduto, CodEmp)
+)
+GO
+CREATE TABLE ProdutoEstoque (
+    CodProduto int NOT NULL,
+    CodEmp int NOT NULL,
+    EstoqueAtual decimal(18,3),
+    EstoqueMinimo decimal(18,3),
+    EstoqueMaximo decimal(18,3),
+    EstoqueCongelado char(1),
+    PRIMARY KEY (CodProduto, CodEmp)
+)
+GO
+-- Movimentos de estoque ('E' entrada).
+CREATE TABLE Estoque (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodProduto int NOT NULL,
+    CodEmp int NOT NULL,
+    TipoMovimento char(1),
+    Quantidade decimal(18,3),
+    Entrada decimal(18,3),
+    Venda decimal(18,3),
+    Data date,
+    DataHora datetime,
+    Observacao varchar(200)
+)
+GO
+CREATE TABLE EAN (
+    EAN varchar(20) NOT NULL,
+    CodProduto int NOT NULL
+)
+GO
+-- Vínculo do produto com o código e a embalagem de cada fornecedor.
+CREATE TABLE ProdutoFornecedor (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodProduto int NOT NULL,
+    CodFornecedor int NOT NULL,
+    NomeFornecedor varchar(100),
+    CodProdutoFornecedor varchar(60),
+    QuantidadeEmbalagem decimal(18,3)
+)
+GO
+-- Produtos compostos: componentes (CodProduto) de cada produto base.
+CREATE TABLE ProdutoComponente (
+    CodProdutoBase int NOT NULL,
+    CodProduto int NOT NULL,
+    Quantidade decimal(18,3) NOT NULL
+)
+GO
+CREATE TABLE ProdutoAcrescimoDesconto (
+    CodProduto int NOT NULL,
+    CodEmp int NOT NULL,
+    PercentualAcrescimo decimal(18,2),
+    PercentualDesconto decimal(18,2),
+    PRIMARY KEY (CodProduto, CodEmp)
+)
+GO
+-- Etiquetas de gôndola agendadas para impressão.
+CREATE TABLE AgendamentoEtiqueta (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodProduto int NOT NULL,
+    Descricao varchar(120),
+    DescricaoResumida varchar(60),
+    Unidade varchar(6),
+    CodFabricante varchar(30),
+    PrecoVenda varchar(20),
+    PrecoPrazo varchar(20),
+    Quantidade int,
+    Usuario varchar(50),
+    DataHora datetime,
+    Impresso char(1)
+)
+GO
+-- Notas fiscais (cabeçalho e itens); Status 'PENDENTE' até o envio.
+CREATE TABLE NotaFiscalC (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodEmp int NOT NULL,
+    NumeroNota int,
+    ModeloNota varchar(5),
+    Status varchar(20)
+)
+GO
+CREATE TABLE NotaFiscalD (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodNotaFiscalC int NOT NULL,
+    CodProduto int NOT NULL,
+    NomeProduto varchar(120),
+    NCM varchar(10),
+    CSTPisCofins varchar(3),
+    CodTributacao varchar(10)
+)
+GO

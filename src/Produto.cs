@@ -12,11 +12,10 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using BarcodeLib;
 using Microsoft.Win32;
 using Principal.Classes;
 using System.Net.Http;
-using Principal.Classes.DocumentosEletronicos;
+using static Principal.Classes.DocumentosEletronicos;
 using Principal.Aplicacoes;
 
 namespace Principal

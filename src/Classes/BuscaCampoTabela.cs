@@ -23,5 +23,22 @@ namespace Principal
                 conn.desconectar();
             }
         }
+
+        /// <summary>The NCM's description from table NCM, or "" when it is not there.</summary>
+        public string buscaDescricaoNCM(string ncm)
+        {
+            Conexao conn = new Conexao();
+            try
+            {
+                SqlCommand comando = new SqlCommand("SELECT Descricao FROM NCM WHERE NCM = @NCM", conn.conectar());
+                comando.Parameters.AddWithValue("@NCM", ncm);
+                object valor = comando.ExecuteScalar();
+                return valor == null ? "" : valor.ToString();
+            }
+            finally
+            {
+                conn.desconectar();
+            }
+        }
     }
 }

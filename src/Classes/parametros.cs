@@ -13,5 +13,7 @@ namespace Principal
         public static string pesquisa = "";
         /// <summary>PesquisaPlanoContas: the plan code chosen ("" = none).</summary>
         public static string codigoplanocontas = "";
+        /// <summary>Produto: a product was registered (goods entry reads it after the screen closes).</summary>
+        public static bool cadastrouproduto;
     }
 }
