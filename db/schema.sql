@@ -48,6 +48,7 @@ GO
 CREATE TABLE Fornecedor (
     Codigo int IDENTITY(1,1) PRIMARY KEY,
     Nome varchar(100) NOT NULL,
+    CNPJ varchar(14),
     Inativo char(1) DEFAULT 'N'
 )
 GO
@@ -324,5 +325,12 @@ CREATE TABLE NotaFiscalD (
     NCM varchar(10),
     CSTPisCofins varchar(3),
     CodTributacao varchar(10)
+)
+GO
+-- Desmembramentos de produto cadastrados (um produto com desmembramento ativo não entra em kit).
+CREATE TABLE DesmembramentoC (
+    Codigo int IDENTITY(1,1) PRIMARY KEY,
+    CodProduto int NOT NULL,
+    Inativo char(1) DEFAULT 'N'
 )
 GO

@@ -1,9 +1,6 @@
 using System.Net.Mail;
 using System.Windows.Forms;
-using System.Speech.Synthesis;
-using Unimake.DFe.ServicosCalcular;
 using System.Security.Cryptography;
-using Microsoft.Toolkit.Uwp.Notifications;
 using System.Data.SqlClient;
 using iTextSharp.text.pdf;
 using iTextSharp.text;

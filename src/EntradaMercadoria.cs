@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Unimake.Business.DFe.Utility;
 namespace Principal
 {
     public partial class EntradaMercadoria : Form
@@ -371,7 +370,10 @@ namespace Principal
                                 }
                                 else
                                 {
+                                    // Closed without saving: the same item goes back to the
+                                    // link dialog.
                                     parametros.cadastrouproduto = false;
+                                    return ResultadoProcessamentoProduto.Revincular;
                                 }
                             }
                         }

@@ -15,5 +15,9 @@ namespace Principal
         public static string codigoplanocontas = "";
         /// <summary>Produto: a product was registered (goods entry reads it after the screen closes).</summary>
         public static bool cadastrouproduto;
+        /// <summary>Goods entry: the invoice item was marked as the shop's own consumption.</summary>
+        public static bool produtoconsumo;
+        /// <summary>Goods entry: stock units in one invoice unit, from EmbalagemEntradaMercadoria.</summary>
+        public static decimal quantidadeembalagementrada;
     }
 }
