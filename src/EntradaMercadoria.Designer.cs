@@ -16,6 +16,7 @@ namespace Principal
 
         private void InitializeComponent()
         {
+            ClientSize = new Size(1100, 550);
             Controls.Add(new Label { Text = "Código", Location = new Point(10, 8), AutoSize = true });
             txbCodigo = new TextBox { Location = new Point(10, 24), Width = 80 };
             Controls.Add(new Label { Text = "Fornecedor", Location = new Point(100, 8), AutoSize = true });
@@ -35,7 +36,6 @@ namespace Principal
                 dgvProduto.Columns.Add(coluna, coluna);
             lblTotais = new Label { Location = new Point(10, 526), AutoSize = true, Anchor = AnchorStyles.Bottom | AnchorStyles.Left };
             Controls.AddRange(new Control[] { txbCodigo, txbCodFornecedor, txbFornecedor, btnAbrirXml, lblProdutoConsumo, dgvProduto, lblTotais });
-            ClientSize = new Size(1100, 550);
             StartPosition = FormStartPosition.CenterScreen;
             Text = "Entrada de Mercadoria";
             Load += EntradaMercadoria_Load;
