@@ -37,7 +37,6 @@ namespace Principal
         private NumericUpDown nudEmbalagem;
         private DataGridView dgvKit;
         private Button btnVincular, btnCadastrar, btnConsumo, btnDesmembrar, btnPular, btnCancelar;
-        Conexao conn = new Conexao();
         BuscaCampoTabela campo = new BuscaCampoTabela();
 
         public VincularCadastrarProdutoEntradaMercadoria(string codProdutoNota, string nomeProdutoNota, string codigoBarra, string ncm, string unidade, decimal custoUnitario,
@@ -85,31 +84,42 @@ namespace Principal
             Controls.AddRange(new Control[] { txbCodigoProduto, nudEmbalagem, btnVincular, btnCadastrar, btnConsumo, dgvKit, btnDesmembrar, btnPular, btnCancelar });
         }
 
-        /// <summary>Links the supplier's code to the product typed, with this packaging.</summary>
         private void btnVincular_Click(object sender, EventArgs e)
         {
-            if (!int.TryParse(txbCodigoProduto.Text, out int codigo) || campo.buscaCampoTabela("Descricao", "Produto", codigo.ToString()) == "" || nudEmbalagem.Value <= 0)
+            if (!vinculaFornecedor(txbCodigoProduto.Text, nudEmbalagem.Value, codProdutoNota, codFornecedor, nomeFornecedor))
+                return;
+            parametros.cadastrouproduto = true;
+            Close();
+        }
+
+        /// <summary>
+        /// Links the supplier's product code to the registered product typed, with its packaging
+        /// (ProdutoFornecedor); false, after a message, when the product or the packaging is not valid.
+        /// </summary>
+        internal static bool vinculaFornecedor(string codigoProduto, decimal embalagem, string codProdutoFornecedor, string codFornecedor, string nomeFornecedor)
+        {
+            if (!int.TryParse(codigoProduto, out int codigo) || new BuscaCampoTabela().buscaCampoTabela("Descricao", "Produto", codigo.ToString()) == "" || embalagem <= 0)
             {
                 MessageBox.Show("Informe um produto cadastrado e a quantidade da embalagem!", "Vincular", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                return;
+                return false;
             }
+            Conexao conn = new Conexao();
             try
             {
                 SqlCommand comando = new SqlCommand("INSERT INTO ProdutoFornecedor (CodProduto, CodProdutoFornecedor, CodFornecedor, NomeFornecedor, QuantidadeEmbalagem) " +
                     "VALUES (@CodProduto, @CodProdutoFornecedor, @CodFornecedor, @NomeFornecedor, @QuantidadeEmbalagem)", conn.conectar());
                 comando.Parameters.AddWithValue("@CodProduto", codigo);
-                comando.Parameters.AddWithValue("@CodProdutoFornecedor", codProdutoNota);
+                comando.Parameters.AddWithValue("@CodProdutoFornecedor", codProdutoFornecedor);
                 comando.Parameters.AddWithValue("@CodFornecedor", codFornecedor);
                 comando.Parameters.AddWithValue("@NomeFornecedor", nomeFornecedor);
-                comando.Parameters.AddWithValue("@QuantidadeEmbalagem", nudEmbalagem.Value);
+                comando.Parameters.AddWithValue("@QuantidadeEmbalagem", embalagem);
                 comando.ExecuteNonQuery();
             }
             finally
             {
                 conn.desconectar();
             }
-            parametros.cadastrouproduto = true;
-            Close();
+            return true;
         }
 
         private void btnCadastrar_Click(object sender, EventArgs e)

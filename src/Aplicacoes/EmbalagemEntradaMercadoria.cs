@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -17,7 +16,6 @@ namespace Principal.Aplicacoes
         private NumericUpDown nudEmbalagem;
         private TextBox txbOutroProduto;
         private Button btnConfirmar, btnVincular, btnCancelar;
-        Conexao conn = new Conexao();
 
         public EmbalagemEntradaMercadoria(string codProduto, string descricao, string codFornecedor, string nomeFornecedor, string codProdutoFornecedor, decimal quantidadeNota)
         {
@@ -58,27 +56,8 @@ namespace Principal.Aplicacoes
         /// <summary>Links the supplier's code to the product typed, with this packaging.</summary>
         private void btnVincular_Click(object sender, EventArgs e)
         {
-            BuscaCampoTabela campo = new BuscaCampoTabela();
-            if (nudEmbalagem.Value <= 0 || !int.TryParse(txbOutroProduto.Text, out int codigo) || campo.buscaCampoTabela("Descricao", "Produto", codigo.ToString()) == "")
-            {
-                MessageBox.Show("Informe um produto cadastrado e a quantidade da embalagem!", "Embalagem", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            if (!VincularCadastrarProdutoEntradaMercadoria.vinculaFornecedor(txbOutroProduto.Text, nudEmbalagem.Value, codProdutoFornecedor, codFornecedor, nomeFornecedor))
                 return;
-            }
-            try
-            {
-                SqlCommand comando = new SqlCommand("INSERT INTO ProdutoFornecedor (CodProduto, CodProdutoFornecedor, CodFornecedor, NomeFornecedor, QuantidadeEmbalagem) " +
-                    "VALUES (@CodProduto, @CodProdutoFornecedor, @CodFornecedor, @NomeFornecedor, @QuantidadeEmbalagem)", conn.conectar());
-                comando.Parameters.AddWithValue("@CodProduto", codigo);
-                comando.Parameters.AddWithValue("@CodProdutoFornecedor", codProdutoFornecedor);
-                comando.Parameters.AddWithValue("@CodFornecedor", codFornecedor);
-                comando.Parameters.AddWithValue("@NomeFornecedor", nomeFornecedor);
-                comando.Parameters.AddWithValue("@QuantidadeEmbalagem", nudEmbalagem.Value);
-                comando.ExecuteNonQuery();
-            }
-            finally
-            {
-                conn.desconectar();
-            }
             vinculouOutroProduto = true;
             Close();
         }

@@ -9,26 +9,7 @@ namespace Principal.Tests
 {
     public class CadPIXTests
     {
-        /// <summary>Opens the screen, runs the user's steps and returns the messages shown.</summary>
-        static List<string> NaTela(Action<CadPIX> passos, params object[] respostas)
-        {
-            List<string> mensagens = null;
-            Ui.Executar(() =>
-            {
-                using (var dialogos = new Dialogos(respostas))
-                {
-                    var tela = new CadPIX();
-                    tela.Show();
-                    try { passos(tela); }
-                    finally
-                    {
-                        if (!tela.IsDisposed) tela.Close();
-                        mensagens = dialogos.Mensagens.ToList();
-                    }
-                }
-            });
-            return mensagens;
-        }
+        static List<string> NaTela(Action<CadPIX> passos, params object[] respostas) => Ui.NaTela(() => new CadPIX(), passos, respostas);
 
         static T C<T>(CadPIX tela, string nome) where T : Control => Ui.Campo<T>(tela, nome);
         static string Texto(CadPIX tela, string nome) => Ui.Campo<Control>(tela, nome).Text;

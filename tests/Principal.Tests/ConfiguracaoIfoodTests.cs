@@ -11,21 +11,7 @@ namespace Principal.Tests
 {
     public class ConfiguracaoIfoodTests
     {
-        static List<string> NaTela(Action<ConfiguracaoIfood> passos, params object[] respostas)
-        {
-            List<string> mensagens = null;
-            Ui.Executar(() =>
-            {
-                using (var dialogos = new Dialogos(respostas))
-                using (var tela = new ConfiguracaoIfood())
-                {
-                    tela.Show();
-                    try { passos(tela); }
-                    finally { mensagens = dialogos.Mensagens.ToList(); }
-                }
-            });
-            return mensagens;
-        }
+        static List<string> NaTela(Action<ConfiguracaoIfood> passos, params object[] respostas) => Ui.NaTela(() => new ConfiguracaoIfood(), passos, respostas);
 
         static string Texto(ConfiguracaoIfood tela, string nome) => Ui.Campo<TextBox>(tela, nome).Text;
         static void Clicar(ConfiguracaoIfood tela, string botao) => Ui.Campo<Button>(tela, botao).PerformClick();

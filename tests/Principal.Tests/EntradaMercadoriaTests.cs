@@ -51,24 +51,13 @@ namespace Principal.Tests
             Banco.Valor("INSERT INTO ProdutoFornecedor (CodProduto, CodProdutoFornecedor, CodFornecedor, NomeFornecedor, QuantidadeEmbalagem) VALUES (@p0, @p1, @p2, 'Atacado Teste', @p3)", produto, codigoNota, Fornecedor(), embalagem);
 
         /// <summary>Opens the screen, imports the XML through its file dialog and waits for the item queue.</summary>
-        static List<string> Importar(string xml, Action<EntradaMercadoria> conferir, params object[] respostas)
+        static List<string> Importar(string xml, Action<EntradaMercadoria> conferir, params object[] respostas) => Ui.NaTela(() => new EntradaMercadoria(), tela =>
         {
-            List<string> mensagens = null;
-            Ui.Executar(() =>
-            {
-                using (var dialogos = new Dialogos(new object[] { (Action<Form>)(f => Ui.EscolherArquivo(f, xml)) }.Concat(respostas).ToArray()))
-                using (var tela = new EntradaMercadoria())
-                {
-                    tela.Show();
-                    Ui.Campo<Button>(tela, "btnAbrirXml").PerformClick();
-                    var limite = DateTime.Now.AddSeconds(30);
-                    do { Application.DoEvents(); Thread.Sleep(10); } while (Ui.Campo<bool>(tela, "processandoFilaXml") && DateTime.Now < limite);
-                    try { conferir(tela); }
-                    finally { mensagens = dialogos.Mensagens.ToList(); }
-                }
-            }, 90);
-            return mensagens;
-        }
+            Ui.Campo<Button>(tela, "btnAbrirXml").PerformClick();
+            var limite = DateTime.Now.AddSeconds(30);
+            do { Application.DoEvents(); Thread.Sleep(10); } while (Ui.Campo<bool>(tela, "processandoFilaXml") && DateTime.Now < limite);
+            conferir(tela);
+        }, new object[] { (Action<Form>)(f => Ui.EscolherArquivo(f, xml)) }.Concat(respostas).ToArray());
 
         static string[][] Grade(EntradaMercadoria tela) => Ui.Campo<DataGridView>(tela, "dgvProduto").Rows.Cast<DataGridViewRow>()
             .Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)).ToArray()).ToArray();

@@ -9,25 +9,7 @@ namespace Principal.Tests
 {
     public class ProdutoTests
     {
-        static List<string> NaTela(Func<Produto> abrir, Action<Produto> passos, params object[] respostas)
-        {
-            List<string> mensagens = null;
-            Ui.Executar(() =>
-            {
-                using (var dialogos = new Dialogos(respostas))
-                {
-                    var tela = abrir();
-                    tela.Show();
-                    try { passos(tela); }
-                    finally
-                    {
-                        if (!tela.IsDisposed) tela.Close();
-                        mensagens = dialogos.Mensagens.ToList();
-                    }
-                }
-            });
-            return mensagens;
-        }
+        static List<string> NaTela(Func<Produto> abrir, Action<Produto> passos, params object[] respostas) => Ui.NaTela(abrir, passos, respostas);
 
         static T C<T>(Produto tela, string nome) where T : Control => Ui.Campo<T>(tela, nome);
         static void Por(Produto tela, string caixa, string texto) => C<Control>(tela, caixa).Text = texto;

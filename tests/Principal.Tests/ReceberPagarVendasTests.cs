@@ -13,21 +13,7 @@ namespace Principal.Tests
 {
     public class ReceberPagarVendasTests
     {
-        static List<string> NaTela(Action<ReceberPagarVendas> passos, params object[] respostas)
-        {
-            List<string> mensagens = null;
-            Ui.Executar(() =>
-            {
-                using (var dialogos = new Dialogos(respostas))
-                using (var tela = new ReceberPagarVendas())
-                {
-                    tela.Show();
-                    try { passos(tela); }
-                    finally { mensagens = dialogos.Mensagens.ToList(); }
-                }
-            });
-            return mensagens;
-        }
+        static List<string> NaTela(Action<ReceberPagarVendas> passos, params object[] respostas) => Ui.NaTela(() => new ReceberPagarVendas(), passos, respostas);
 
         static void Periodo(ReceberPagarVendas tela, DateTime inicio, DateTime fim)
         {

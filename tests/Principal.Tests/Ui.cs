@@ -61,6 +61,27 @@ namespace Principal.Tests
             if (erro != null) ExceptionDispatchInfo.Capture(erro).Throw();
         }
 
+        /// <summary>Opens a screen, runs the user's steps on it and returns the messages it showed.</summary>
+        public static List<string> NaTela<T>(Func<T> abrir, Action<T> passos, params object[] respostas) where T : Form
+        {
+            List<string> mensagens = null;
+            Executar(() =>
+            {
+                using (var dialogos = new Dialogos(respostas))
+                {
+                    T tela = abrir();
+                    tela.Show();
+                    try { passos(tela); }
+                    finally
+                    {
+                        if (!tela.IsDisposed) tela.Close();
+                        mensagens = dialogos.Mensagens.ToList();
+                    }
+                }
+            });
+            return mensagens;
+        }
+
         /// <summary>Value of a screen's private control or field, by its name in the code.</summary>
         public static T Campo<T>(object tela, string nome)
         {
