@@ -117,6 +117,45 @@ namespace Principal.Tests
             });
         }
 
+        /// <summary>Dark text pixels in the band where the empty conversation shows its invitation.</summary>
+        static int TextoDoConvite(ConversaControl conversa)
+        {
+            using (var imagem = new Bitmap(conversa.Width, conversa.Height))
+            {
+                conversa.DrawToBitmap(imagem, new Rectangle(Point.Empty, imagem.Size));
+                int escuros = 0, topo = Math.Max(30, conversa.Height / 2 - 48);
+                for (int y = topo; y < topo + 76; y++)
+                    for (int x = 0; x < imagem.Width; x++)
+                        if (imagem.GetPixel(x, y).G < 140) escuros++;
+                return escuros;
+            }
+        }
+
+        [Fact]
+        public void ConversaVaziaConvidaAEscreverTambemDepoisDeLimpar()
+        {
+            Ui.Executar(() =>
+            {
+                using (var form = new Form { Width = 440, Height = 500 })
+                {
+                    var conversa = new ConversaControl { Width = 400 };
+                    form.Controls.Add(conversa);
+                    form.Show();
+                    conversa.Recalcular();
+                    Assert.True(TextoDoConvite(conversa) > 100);
+
+                    for (int i = 0; i < 8; i++)
+                        conversa.Adicionar(new MensagemChat { Codigo = i, Texto = "linha " + i, DataHora = DateTime.Now });
+                    conversa.Recalcular();
+                    Assert.True(conversa.Height > form.ClientSize.Height);
+                    conversa.Limpar();
+                    Assert.Empty(Baloes(conversa));
+                    Assert.Equal(form.ClientSize.Height, conversa.Height);
+                    Assert.True(TextoDoConvite(conversa) > 100);
+                }
+            });
+        }
+
         [Fact]
         public void ConversaAbreImagemNoCliqueECopiaPeloMenu()
         {
