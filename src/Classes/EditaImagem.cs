@@ -11,8 +11,9 @@ namespace Principal.Classes
         public byte[] ImagemParaByte(Image imagem)
         {
             using (MemoryStream ms = new MemoryStream())
+            using (Bitmap copia = new Bitmap(imagem))
             {
-                new Bitmap(imagem).Save(ms, ImageFormat.Png);
+                copia.Save(ms, ImageFormat.Png);
                 return ms.ToArray();
             }
         }

@@ -59,25 +59,10 @@ static class Banco
         c.CreateFunction<object, object>("dt", x => Sql<object>(() => V(x) == null ? null : Converter.Data(x).ToString(Converter.FormatoData, Inv)), true);
         c.CreateFunction<object, object>("numi", x => Sql<object>(() => Converter.Numero(V(x), true)), true);
         c.CreateFunction<object, object>("numd", x => Sql<object>(() => Converter.Numero(V(x), false)), true);
-        c.CreateFunction("convert_", (string tipo, object x, object estilo, string origem, long tentar) => Sql(() => Converter_(tipo, V(x), V(estilo), origem, tentar != 0)), true);
+        c.CreateFunction("convert_", (string tipo, object x, object estilo, string origem) => Sql(() => Converter_(tipo, V(x), V(estilo), origem)), true);
         c.CreateFunction("dateadd", (string parte, object n, object d) => Sql(() => V(n) == null || V(d) == null ? null : SomarData(parte, Convert.ToInt64(Converter.Numero(V(n), true)), Converter.Data(d)).ToString(Converter.FormatoData, Inv)), true);
         c.CreateFunction("datediff", (string parte, object a, object b) => Sql(() => V(a) == null || V(b) == null ? (object)null : DiferencaData(parte, Converter.Data(a), Converter.Data(b))), true);
-        c.CreateFunction("datepart", (string parte, object d) => Sql(() => V(d) == null ? (object)null : ParteData(parte, Converter.Data(d))), true);
-        c.CreateFunction("datename", (string parte, object d) => Sql(() => V(d) == null ? null : parte == "month" ? Converter.Data(d).ToString("MMMM", Inv) : parte == "weekday" ? Converter.Data(d).DayOfWeek.ToString() : ParteData(parte, Converter.Data(d)).ToString(Inv)), true);
-        c.CreateFunction("eomonth", (object d) => Sql(() => { if (V(d) == null) return null; var x = Converter.Data(d); return new DateTime(x.Year, x.Month, DateTime.DaysInMonth(x.Year, x.Month)).ToString("yyyy-MM-dd", Inv); }), true);
         c.CreateFunction("len_", (object x) => V(x) == null ? (object)null : (long)Texto(x).TrimEnd(' ').Length, true);
-        c.CreateFunction("right_", (object x, object n) => V(x) == null || V(n) == null ? null : Texto(x).Substring(Math.Max(0, Texto(x).Length - (int)Math.Max(0, Convert.ToInt64(n)))), true);
-        c.CreateFunction("charindex", (object a, object b) => V(a) == null || V(b) == null ? (object)null : (long)Texto(b).IndexOf(Texto(a), StringComparison.OrdinalIgnoreCase) + 1, true);
-        c.CreateFunction("concat_", (object[] xs) => string.Concat(xs.Select(x => V(x) == null ? "" : Texto(x))), true);
-        c.CreateFunction("replicate", (object x, long n) => V(x) == null ? null : string.Concat(Enumerable.Repeat(Texto(x), (int)Math.Max(0, n))), true);
-        c.CreateFunction("reverse", (object x) => V(x) == null ? null : new string(Texto(x).Reverse().ToArray()), true);
-        c.CreateFunction("format_", (object x, string f, string cultura) => Sql(() => V(x) == null ? null : Formatar(V(x), f, cultura)), true);
-        c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), false);
-        c.CreateFunction("ceiling", (double? x) => x == null ? null : (double?)Math.Ceiling(x.Value), true);
-        c.CreateFunction("floor", (double? x) => x == null ? null : (double?)Math.Floor(x.Value), true);
-        c.CreateFunction("power", (double? x, double? y) => x == null || y == null ? null : (double?)Math.Pow(x.Value, y.Value), true);
-        c.CreateFunction("sqrt", (double? x) => x == null ? null : (double?)Math.Sqrt(x.Value), true);
-        c.CreateFunction("sign", (double? x) => x == null ? null : (double?)Math.Sign(x.Value), true);
         c.CreateFunction("like", (object p, object v) => V(p) == null || V(v) == null ? (object)null : Padrao(Texto(p), null).IsMatch(Texto(v)) ? 1L : 0L, true);
         c.CreateFunction("like", (object p, object v, string e) => V(p) == null || V(v) == null ? (object)null : Padrao(Texto(p), e).IsMatch(Texto(v)) ? 1L : 0L, true);
     }
@@ -106,17 +91,6 @@ static class Banco
         return new Regex(sb.Append("$").ToString(), RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
     });
 
-    static string Formatar(object x, string f, string cultura)
-    {
-        var ci = string.IsNullOrEmpty(cultura) ? Inv : CultureInfo.GetCultureInfo(cultura);
-        return x switch
-        {
-            long l => l.ToString(f, ci),
-            double d => d.ToString(f, ci),
-            _ => Converter.TentarData(x, out var data) ? data.ToString(f, ci) : Texto(x)
-        };
-    }
-
     static readonly Dictionary<int, string> EstilosData = new Dictionary<int, string>
     {
         [1] = "MM/dd/yy", [101] = "MM/dd/yyyy", [3] = "dd/MM/yy", [103] = "dd/MM/yyyy", [4] = "dd.MM.yy", [104] = "dd.MM.yyyy",
@@ -127,7 +101,7 @@ static class Banco
     };
 
     /// <summary>CONVERT/CAST: target type, value, style, and the value's own type.</summary>
-    static object Converter_(string tipo, object x, object estilo, string origem, bool tentar)
+    static object Converter_(string tipo, object x, object estilo, string origem)
     {
         if (x == null) return null;
         var t = TipoSql.De(tipo);
@@ -171,7 +145,6 @@ static class Banco
                     return Converter.ParaSqlite(Converter.Para(t, x), t);
             }
         }
-        catch (Exception) when (tentar) { return null; }
         catch (FormatException) { throw new ErroSql(245, "Conversion failed when converting the value '" + Texto(x) + "' to data type " + t.Nome + "."); }
     }
 
@@ -218,19 +191,4 @@ static class Banco
     };
 
     static DateTime Truncar(DateTime d, long ticks) => new DateTime(d.Ticks / ticks * ticks);
-
-    static long ParteData(string parte, DateTime d) => parte switch
-    {
-        "year" => d.Year,
-        "quarter" => (d.Month - 1) / 3 + 1,
-        "month" => d.Month,
-        "dayofyear" => d.DayOfYear,
-        "week" => (d.DayOfYear + (int)new DateTime(d.Year, 1, 1).DayOfWeek - 1) / 7 + 1,
-        "weekday" => (int)d.DayOfWeek + 1,
-        "hour" => d.Hour,
-        "minute" => d.Minute,
-        "second" => d.Second,
-        "millisecond" => d.Millisecond,
-        _ => d.Day
-    };
 }

@@ -162,9 +162,6 @@ sealed class Executor : IDisposable
                 if (Verdadeiro(se.Predicate, s)) Executar(se.ThenStatement);
                 else if (se.ElseStatement != null) Executar(se.ElseStatement);
                 return;
-            case WhileStatement w:
-                while (Verdadeiro(w.Predicate, s)) Executar(w.Statement);
-                return;
             case BeginEndBlockStatement b:
                 foreach (var x in b.StatementList.Statements) Executar(x);
                 return;
@@ -181,8 +178,6 @@ sealed class Executor : IDisposable
                     else saida.Erro(50000, (byte)classe, (byte)Convert.ToInt32(Avaliar(re.ThirdParameter, s)), mensagem, s.StartLine);
                     return;
                 }
-            case ThrowStatement th when th.ErrorNumber != null:
-                throw new ErroSql(Convert.ToInt32(Avaliar(th.ErrorNumber, s)), Convert.ToString(Avaliar(th.Message, s)));
             case BeginTransactionStatement:
                 IniciarTransacao();
                 return;
@@ -236,28 +231,6 @@ sealed class Executor : IDisposable
                     Executar(new Tradutor(ct, this).CriarTabela(nome, ct.Definition, nome.StartsWith("#")), null);
                     return;
                 }
-            case DropTableStatement dr:
-                foreach (var o in dr.Objects)
-                {
-                    string nome = o.BaseIdentifier.Value;
-                    if (!dr.IsIfExists && Colunas(nome).Count == 0)
-                        throw new ErroSql(3701, "Cannot drop the table '" + nome + "', because it does not exist or you do not have permission.", 11);
-                    Executar("DROP TABLE IF EXISTS " + Tradutor.Aspas(nome), null);
-                }
-                return;
-            case AlterTableAddTableElementStatement at:
-                {
-                    var tr = new Tradutor(at, this);
-                    foreach (var c in at.Definition.ColumnDefinitions) Executar(tr.AdicionarColuna(at.SchemaObjectName.BaseIdentifier.Value, c), null);
-                    return;
-                }
-            case CreateIndexStatement ci:
-                Executar("CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX " + Tradutor.Aspas(ci.Name.Value) + " ON " + Tradutor.Aspas(ci.OnName.BaseIdentifier.Value)
-                    + " (" + string.Join(", ", ci.Columns.Select(c => Tradutor.Aspas(c.Column.MultiPartIdentifier.Identifiers[^1].Value))) + ")", null);
-                return;
-            case TruncateTableStatement tt:
-                Executar("DELETE FROM " + Tradutor.Aspas(tt.TableName.BaseIdentifier.Value), null);
-                return;
         }
         throw new ErroSql(102, "Statement " + s.GetType().Name.Replace("Statement", "").ToUpperInvariant() + " is not supported by this server.", 15);
     }

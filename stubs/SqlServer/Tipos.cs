@@ -105,7 +105,7 @@ static class Converter
         return false;
     }
 
-    public static DateTime Data(object v, TipoSql origem = null)
+    public static DateTime Data(object v)
     {
         if (TentarData(v, out var d)) return d;
         throw new ErroSql(241, "Conversion failed when converting date and/or time from character string.");

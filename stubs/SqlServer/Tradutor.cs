@@ -47,8 +47,8 @@ sealed class Tradutor
     }
 
     static bool TemRegra(TSqlFragment f) => f is QuerySpecification or SelectScalarExpression or SelectSetVariable or NamedTableReference
-        or VariableTableReference or FunctionCall or ConvertCall or CastCall or TryConvertCall or TryCastCall or LeftFunctionCall
-        or RightFunctionCall or IIfCall or ParameterlessCall or GlobalVariableExpression or BinaryExpression
+        or VariableTableReference or FunctionCall or ConvertCall or CastCall
+        or ParameterlessCall or GlobalVariableExpression or BinaryExpression
         or BooleanComparisonExpression or BooleanTernaryExpression or ColumnReferenceExpression or BinaryLiteral;
 
     public static string Aspas(string nome) => "\"" + nome.Replace("\"", "\"\"") + "\"";
@@ -117,13 +117,8 @@ sealed class Tradutor
             case VariableTableReference v:
                 return Aspas(NomeTabela(v.Variable.Name)) + (v.Alias != null ? " AS " + Aspas(v.Alias.Value) : "");
             case FunctionCall fc: return RegraFuncao(fc);
-            case ConvertCall c: return Conversao(c.DataType, c.Parameter, c.Style, false);
-            case CastCall c: return Conversao(c.DataType, c.Parameter, null, false);
-            case TryConvertCall c: return Conversao(c.DataType, c.Parameter, c.Style, true);
-            case TryCastCall c: return Conversao(c.DataType, c.Parameter, null, true);
-            case LeftFunctionCall l: return "substr(" + Tr(l.Parameters[0]) + ", 1, " + Tr(l.Parameters[1]) + ")";
-            case RightFunctionCall r: return "right_(" + Tr(r.Parameters[0]) + ", " + Tr(r.Parameters[1]) + ")";
-            case IIfCall i: return "(CASE WHEN " + Tr(i.Predicate) + " THEN " + Tr(i.ThenExpression) + " ELSE " + Tr(i.ElseExpression) + " END)";
+            case ConvertCall c: return Conversao(c.DataType, c.Parameter, c.Style);
+            case CastCall c: return Conversao(c.DataType, c.Parameter, null);
             case ParameterlessCall p: return p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? "getdate()" : "'dbo'";
             case GlobalVariableExpression g: return RegraGlobal(g.Name.ToUpperInvariant());
             case BinaryExpression b: return RegraBinaria(b);
@@ -198,24 +193,18 @@ sealed class Tradutor
             case "LEN": return "len_(" + Args(p) + ")";
             case "DATALENGTH": return "length(" + Args(p) + ")";
             case "SUBSTRING": return "substr(" + Args(p) + ")";
-            case "CHARINDEX": return "charindex(" + Tr(p[0]) + ", " + Tr(p[1]) + ")";
-            case "DATEADD": case "DATEDIFF": case "DATEPART": case "DATENAME":
+            case "DATEADD": case "DATEDIFF":
                 return fc.FunctionName.Value.ToLowerInvariant() + "('" + ParteData(p[0]) + "', " + Args(p.Skip(1)) + ")";
-            case "YEAR": case "MONTH": case "DAY": return "datepart('" + fc.FunctionName.Value.ToLowerInvariant() + "', " + Tr(p[0]) + ")";
-            case "EOMONTH": return "eomonth(" + Tr(p[0]) + ")";
             case "SCOPE_IDENTITY": return "last_insert_rowid()";
-            case "NEWID": return "newid()";
-            case "CONCAT": return "concat_(" + Args(p) + ")";
-            case "FORMAT": return "format_(" + Tr(p[0]) + ", " + Tr(p[1]) + ", " + (p.Count > 2 ? Tr(p[2]) : "NULL") + ")";
             case "COUNT_BIG": return fc.Parameters.Count == 1 && fc.Parameters[0] is ColumnReferenceExpression { ColumnType: ColumnType.Wildcard } ? "count(*)" : "count(" + Args(p) + ")";
             default: return null;
         }
     }
 
-    string Conversao(DataTypeReference tipo, ScalarExpression valor, ScalarExpression estilo, bool tentar)
+    string Conversao(DataTypeReference tipo, ScalarExpression valor, ScalarExpression estilo)
     {
         var origem = Tipo(valor);
-        return "convert_('" + TipoDe(tipo, true) + "', " + Tr(valor) + ", " + (estilo != null ? Tr(estilo) : "NULL") + ", '" + (origem?.ToString() ?? "") + "', " + (tentar ? 1 : 0) + ")";
+        return "convert_('" + TipoDe(tipo, true) + "', " + Tr(valor) + ", " + (estilo != null ? Tr(estilo) : "NULL") + ", '" + (origem?.ToString() ?? "") + "')";
     }
 
     string RegraBinaria(BinaryExpression b)
@@ -452,15 +441,10 @@ sealed class Tradutor
             case ScalarSubquery sq: return ColunasDe(sq.QueryExpression).FirstOrDefault()?.Tipo;
             case ConvertCall c: return TipoDe(c.DataType, true);
             case CastCall c: return TipoDe(c.DataType, true);
-            case TryConvertCall c: return TipoDe(c.DataType, true);
-            case TryCastCall c: return TipoDe(c.DataType, true);
             case CoalesceExpression c: return c.Expressions.Select(Tipo).Aggregate((TipoSql)null, TipoSql.Maior);
             case NullIfExpression n: return Tipo(n.FirstExpression);
-            case IIfCall i: return TipoSql.Maior(Tipo(i.ThenExpression), Tipo(i.ElseExpression));
             case SearchedCaseExpression c: return c.WhenClauses.Select(w => Tipo(w.ThenExpression)).Append(c.ElseExpression == null ? null : Tipo(c.ElseExpression)).Aggregate((TipoSql)null, TipoSql.Maior);
             case SimpleCaseExpression c: return c.WhenClauses.Select(w => Tipo(w.ThenExpression)).Append(c.ElseExpression == null ? null : Tipo(c.ElseExpression)).Aggregate((TipoSql)null, TipoSql.Maior);
-            case LeftFunctionCall l: return Tipo(l.Parameters[0]) is { Grupo: Grupo.Texto } t1 ? t1 : TipoSql.De("varchar(8000)");
-            case RightFunctionCall r: return Tipo(r.Parameters[0]) is { Grupo: Grupo.Texto } t2 ? t2 : TipoSql.De("varchar(8000)");
             case ParameterlessCall p: return p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? TipoSql.De("datetime") : TipoSql.De("nvarchar(128)");
             case BinaryExpression b: return TipoBinaria(b);
             case FunctionCall f: return TipoFuncao(f);
@@ -498,7 +482,7 @@ sealed class Tradutor
         TipoSql Arg(int i) => i < p.Count ? Tipo(p[i]) : null;
         switch (f.FunctionName.Value.ToUpperInvariant())
         {
-            case "COUNT": case "LEN": case "DATALENGTH": case "CHARINDEX": case "DATEDIFF": case "DATEPART": case "YEAR": case "MONTH": case "DAY": case "OBJECT_ID":
+            case "COUNT": case "LEN": case "DATALENGTH": case "DATEDIFF":
                 return TipoSql.De("int");
             case "COUNT_BIG": case "ROW_NUMBER": case "RANK": case "DENSE_RANK": return TipoSql.De("bigint");
             case "SUM": case "AVG":
@@ -507,17 +491,13 @@ sealed class Tradutor
                     return t?.Grupo == Grupo.Decimal && t.Nome == "decimal" ? TipoSql.Decimal(38, Math.Max(t.Escala, f.FunctionName.Value.ToUpperInvariant() == "AVG" ? 6 : 0))
                         : t?.Grupo == Grupo.Bit ? TipoSql.De("int") : t;
                 }
-            case "MAX": case "MIN": case "ABS": case "ROUND": case "CEILING": case "FLOOR": case "SIGN": case "NULLIF": return Arg(0);
+            case "MAX": case "MIN": case "ABS": case "ROUND": case "NULLIF": return Arg(0);
             case "ISNULL": return Arg(0) is { Grupo: not Grupo.Nulo } t0 ? t0 : Arg(1);
             case "GETDATE": case "SYSDATETIME": case "GETUTCDATE": return TipoSql.De("datetime");
             case "DATEADD": return Arg(2) is { Grupo: Grupo.Data } td ? td : TipoSql.De("datetime");
-            case "EOMONTH": return TipoSql.De("date");
-            case "SUBSTRING": case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "TRIM": case "REPLACE": case "REPLICATE": case "REVERSE":
+            case "SUBSTRING": case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "TRIM": case "REPLACE":
                 return Arg(0) is { Grupo: Grupo.Texto } tt ? tt : TipoSql.De("varchar(8000)");
-            case "CONCAT": case "FORMAT": case "DATENAME": return TipoSql.De("nvarchar(4000)");
-            case "POWER": case "SQRT": return TipoSql.De("float");
-            case "SCOPE_IDENTITY": case "IDENT_CURRENT": return TipoSql.Decimal(38, 0);
-            case "NEWID": return TipoSql.De("uniqueidentifier");
+            case "SCOPE_IDENTITY": return TipoSql.Decimal(38, 0);
         }
         return null;
     }
@@ -712,13 +692,5 @@ sealed class Tradutor
             partes.Add((r.IsPrimaryKey ? "PRIMARY KEY (" : "UNIQUE (") + string.Join(", ", cols.Select(Aspas)) + ")");
         }
         return "CREATE " + (temporaria ? "TEMP " : "") + "TABLE " + Aspas(NomeTabela(nome)) + " (" + string.Join(", ", partes) + ")";
-    }
-
-    public string AdicionarColuna(string tabela, ColumnDefinition c)
-    {
-        var tipo = TipoDe(c.DataType);
-        return "ALTER TABLE " + Aspas(tabela) + " ADD COLUMN " + Aspas(c.ColumnIdentifier.Value) + " " + tipo
-            + (c.DefaultConstraint != null ? " DEFAULT (" + Tr(c.DefaultConstraint.Expression) + ")" : "")
-            + (tipo.Grupo == Grupo.Texto ? " COLLATE CI" : "");
     }
 }

@@ -27,6 +27,14 @@ namespace Principal.Tests
         static void Parametro(string nome, string valor) =>
             Banco.Valor("DELETE FROM ParametroDinamico WHERE Nome = @p0 AND CodEmp = 1; INSERT INTO ParametroDinamico (Nome, CodEmp, Grupo, Valor) VALUES (@p0, 1, 'PRODUTO', @p1)", nome, valor);
 
+        /// <summary>Runs the steps with the company's parameters set to "S", then back to "N".</summary>
+        static List<string> ComParametros(Func<List<string>> passos, params string[] nomes)
+        {
+            foreach (string nome in nomes) Parametro(nome, "S");
+            try { return passos(); }
+            finally { foreach (string nome in nomes) Parametro(nome, "N"); }
+        }
+
         static void EmpresaDois() => Banco.Valor("IF NOT EXISTS (SELECT 1 FROM Empresa WHERE Codigo = 2) INSERT INTO Empresa (Codigo, Fantasia) VALUES (2, 'LOJA 2')");
 
         static void Ncm(string ncm, string descricao) => Banco.Valor("IF NOT EXISTS (SELECT 1 FROM NCM WHERE NCM = @p0) INSERT INTO NCM (NCM, Descricao) VALUES (@p0, @p1)", ncm, descricao);
@@ -100,30 +108,19 @@ namespace Principal.Tests
         [Fact]
         public void DadosFiscaisExigidosQuandoOsParametrosPedem()
         {
-            Parametro("ObrigaDadosFiscais", "S");
-            Parametro("EmiteFiscal", "S");
             Ncm("10063021", "Arroz semibranqueado");
-            List<string> mensagens;
-            try
+            var mensagens = ComParametros(() => NaTela(() => new Produto(), tela =>
             {
-                mensagens = NaTela(() => new Produto(), tela =>
-                {
-                    Por(tela, "txbDescricao", "Produto Fiscal");
-                    Digitar(tela, "txbCodSecao", "1");
-                    Por(tela, "txbPrecoCusto", "1,00");
-                    Por(tela, "txbPrecoVenda", "2,00");
-                    Salvar(tela);
-                    Por(tela, "txbNCM", "10063021");
-                    Salvar(tela);
-                    Por(tela, "txbCodTributacao", "3");
-                    Salvar(tela);
-                });
-            }
-            finally
-            {
-                Parametro("ObrigaDadosFiscais", "N");
-                Parametro("EmiteFiscal", "N");
-            }
+                Por(tela, "txbDescricao", "Produto Fiscal");
+                Digitar(tela, "txbCodSecao", "1");
+                Por(tela, "txbPrecoCusto", "1,00");
+                Por(tela, "txbPrecoVenda", "2,00");
+                Salvar(tela);
+                Por(tela, "txbNCM", "10063021");
+                Salvar(tela);
+                Por(tela, "txbCodTributacao", "3");
+                Salvar(tela);
+            }), "ObrigaDadosFiscais", "EmiteFiscal");
             Assert.Equal(new[] { "Quando emite fiscal, o NCM não pode ficar em branco!", "Quando emite fiscal, a tributação não pode ficar em branco!",
                 "Quando emite fiscal, a unidade não pode ficar em branco!" }, mensagens);
         }
@@ -216,24 +213,18 @@ namespace Principal.Tests
         [Fact]
         public void AgendaEtiquetasQuandoOParametroPede()
         {
-            Parametro("AgendamentoEtiqueta", "S");
-            List<string> mensagens;
-            try
+            var mensagens = ComParametros(() => NaTela(() => new Produto(), tela =>
             {
-                mensagens = NaTela(() => new Produto(), tela =>
-                {
-                    Por(tela, "txbDescricao", "Cafe Etiquetado");
-                    Digitar(tela, "txbCodSecao", "1");
-                    Por(tela, "txbPrecoCusto", "8,00");
-                    Por(tela, "txbPrecoVenda", "12,00");
-                    Salvar(tela);
-                }, (Action<Form>)(f =>
-                {
-                    Ui.Campo<NumericUpDown>(f, "nudQuantidade").Value = 3;
-                    Ui.Campo<Button>(f, "btnAgendar").PerformClick();
-                }));
-            }
-            finally { Parametro("AgendamentoEtiqueta", "N"); }
+                Por(tela, "txbDescricao", "Cafe Etiquetado");
+                Digitar(tela, "txbCodSecao", "1");
+                Por(tela, "txbPrecoCusto", "8,00");
+                Por(tela, "txbPrecoVenda", "12,00");
+                Salvar(tela);
+            }, (Action<Form>)(f =>
+            {
+                Ui.Campo<NumericUpDown>(f, "nudQuantidade").Value = 3;
+                Ui.Campo<Button>(f, "btnAgendar").PerformClick();
+            })), "AgendamentoEtiqueta");
             Assert.Equal(new[] { "Etiquetas agendadas!" }, mensagens);
             Assert.Equal(3, Banco.Valor("SELECT a.Quantidade FROM AgendamentoEtiqueta a INNER JOIN Produto p ON p.Codigo = a.CodProduto WHERE p.Descricao = 'Cafe Etiquetado' AND a.PrecoVenda = '12,00' AND a.Usuario = 'ADMIN'"));
         }
