@@ -75,5 +75,16 @@ namespace Principal.Tests
             Assert.True(sim);
             Assert.False(fechada);
         }
+
+        [Fact]
+        public void TelaAbertaPeloNomeFechaPeloBotaoDoDialogo()
+        {
+            // Ui.Executar fails when the screen is still open after the time given.
+            Ui.Executar(() =>
+            {
+                using (new Dialogos((Action<Form>)(f => Ui.Campo<Button>(f, "btnNao").PerformClick())))
+                    Program.AbrirTela("PerguntaEmiteNFSe");
+            }, 20);
+        }
     }
 }
