@@ -81,6 +81,7 @@ namespace Principal
                 comando.Parameters.Clear();
                 comando.CommandText = "SELECT Codigo, Nome FROM Fornecedor WHERE CNPJ = @CNPJ";
                 comando.Parameters.AddWithValue("@CNPJ", Texto(emitente, "CNPJ"));
+                conn.desconectar();
                 conn.conectar();
                 using (SqlDataReader dr = comando.ExecuteReader())
                     if (dr.Read())

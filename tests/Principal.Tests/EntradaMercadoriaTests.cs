@@ -53,11 +53,16 @@ namespace Principal.Tests
         /// <summary>Opens the screen, imports the XML through its file dialog and waits for the item queue.</summary>
         static List<string> Importar(string xml, Action<EntradaMercadoria> conferir, params object[] respostas) => Ui.NaTela(() => new EntradaMercadoria(), tela =>
         {
+            AbrirXml(tela);
+            conferir(tela);
+        }, new object[] { (Action<Form>)(f => Ui.EscolherArquivo(f, xml)) }.Concat(respostas).ToArray());
+
+        static void AbrirXml(EntradaMercadoria tela)
+        {
             Ui.Campo<Button>(tela, "btnAbrirXml").PerformClick();
             var limite = DateTime.Now.AddSeconds(30);
             do { Application.DoEvents(); Thread.Sleep(10); } while (Ui.Campo<bool>(tela, "processandoFilaXml") && DateTime.Now < limite);
-            conferir(tela);
-        }, new object[] { (Action<Form>)(f => Ui.EscolherArquivo(f, xml)) }.Concat(respostas).ToArray());
+        }
 
         static string[][] Grade(EntradaMercadoria tela) => Ui.Campo<DataGridView>(tela, "dgvProduto").Rows.Cast<DataGridViewRow>()
             .Select(r => r.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)).ToArray()).ToArray();
@@ -169,6 +174,24 @@ namespace Principal.Tests
                 (Action<Form>)(f => Kit(f, new[] { d.ToString(), "2", "60" }, new[] { e.ToString(), "3", "30" })),
                 (Action<Form>)(f => Kit(f, new[] { d.ToString(), "2", "60" }, new[] { e.ToString(), "3", "40" })));
             Assert.Equal(new[] { "A composicao do kit deve conter produtos diferentes.", "O rateio do kit deve totalizar 100%." }, mensagens);
+        }
+
+        [Fact]
+        public void SegundaNotaNaMesmaJanelaEntraComoAPrimeira()
+        {
+            int oleo = Produto("Oleo Duas Notas", 5m, 8m);
+            Vinculo(oleo, "O-1", 1m);
+            string primeira = Nota(Cnpj, new Item { Codigo = "O-1", Quantidade = "2" });
+            string segunda = Nota(Cnpj, new Item { Codigo = "O-1", Quantidade = "3" }, new Item { Codigo = "O-1", Quantidade = "1" });
+            var mensagens = Ui.NaTela(() => new EntradaMercadoria(), tela =>
+            {
+                AbrirXml(tela);
+                AbrirXml(tela);
+                Assert.Equal(new[] { "3,000", "1,000" }, Grade(tela).Select(linha => linha[5]));
+                Assert.StartsWith("Itens: 2    Quantidade: 4,000", Ui.Campo<Label>(tela, "lblTotais").Text);
+                Assert.Equal("Entrada de Mercadoria - XML processado", tela.Text);
+            }, (Action<Form>)(f => Ui.EscolherArquivo(f, primeira)), (Action<Form>)(f => Ui.EscolherArquivo(f, segunda)));
+            Assert.Empty(mensagens);
         }
 
         [Fact]
