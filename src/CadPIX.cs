@@ -1368,10 +1368,18 @@ namespace Principal
 
         private void btnArquivoChavePrivadaInter_Click_1(object sender, EventArgs e)
         {
+            var selecionado = OpenFile("Arquivos KEY (*.key)|*.key|Todos os Arquivos (*.*)|*.*");
+
+            if (!string.IsNullOrEmpty(selecionado))
+                txtArquivoChavePrivadaInter.Text = selecionado;
         }
 
         private void btnArquivoCertificadoInter_Click_1(object sender, EventArgs e)
         {
+            var selecionado = OpenFile("Arquivos CER (*.cer)|*.cer|Todos os Arquivos (*.*)|*.*");
+
+            if (!string.IsNullOrEmpty(selecionado))
+                txtArquivoCertificadoInter.Text = selecionado;
         }
 
         /// <summary>

@@ -304,22 +304,32 @@ namespace Principal.Tests
         }
 
         [Fact]
-        public void ArquivosDoC6SaoEscolhidosECancelarMantemOsAnteriores()
+        public void ArquivosDoInterEDoC6SaoEscolhidosEGravadosECancelarMantemOsAnteriores()
         {
-            string chave = Path.Combine(Path.GetTempPath(), "c6-teste.key"), certificado = Path.Combine(Path.GetTempPath(), "c6-teste.cer");
-            File.WriteAllText(chave, "chave");
-            File.WriteAllText(certificado, "certificado");
-            NaTela(tela =>
+            int conta = Conta("Banco dos Arquivos");
+            string[] caixas = { "txtArquivoChavePrivadaInter", "txtArquivoCertificadoInter", "txtArquivoChavePrivadaC6Bank", "txtArquivoCertificadoC6Bank" };
+            string[] arquivos = new[] { "inter.key", "inter.cer", "c6.key", "c6.cer" }.Select(nome => Path.Combine(Path.GetTempPath(), "teste-" + nome)).ToArray();
+            foreach (string arquivo in arquivos) File.WriteAllText(arquivo, arquivo);
+            Action<Form> Escolher(int n) => f => Ui.EscolherArquivo(f, arquivos[n]);
+            Action<Form> cancelar = f => f.Close();
+            var mensagens = NaTela(tela =>
             {
-                C<TabControl>(tela, "tabControl5").SelectedTab = C<TabPage>(tela, "tabPage2");
-                Application.DoEvents();
-                C<Button>(tela, "btnArquivoChavePrivadaC6Bank").PerformClick();
-                C<Button>(tela, "btnArquivoCertificadoC6Bank").PerformClick();
-                Assert.Equal(chave, Texto(tela, "txtArquivoChavePrivadaC6Bank"));
-                Assert.Equal(certificado, Texto(tela, "txtArquivoCertificadoC6Bank"));
-                C<Button>(tela, "btnArquivoChavePrivadaC6Bank").PerformClick();
-                Assert.Equal(chave, Texto(tela, "txtArquivoChavePrivadaC6Bank"));
-            }, (Action<Form>)(f => Ui.EscolherArquivo(f, chave)), (Action<Form>)(f => Ui.EscolherArquivo(f, certificado)), (Action<Form>)(f => f.Close()));
+                Digitar(tela, "txbDescricao", "PIX dos Arquivos");
+                Digitar(tela, "txbNomeConta", conta.ToString());
+                foreach (var (aba, chave, certificado) in new[] { ("tabPage11", "btnArquivoChavePrivadaInter", "btnArquivoCertificadoInter"), ("tabPage2", "btnArquivoChavePrivadaC6Bank", "btnArquivoCertificadoC6Bank") })
+                {
+                    C<TabControl>(tela, "tabControl5").SelectedTab = C<TabPage>(tela, aba);
+                    Application.DoEvents();
+                    C<Button>(tela, chave).PerformClick();
+                    C<Button>(tela, certificado).PerformClick();
+                    C<Button>(tela, chave).PerformClick();
+                }
+                Assert.Equal(arquivos, caixas.Select(caixa => Texto(tela, caixa)));
+                Clicar(tela, "toolGravar");
+            }, Escolher(0), Escolher(1), cancelar, Escolher(2), Escolher(3), cancelar);
+            Assert.Equal(new[] { "Cadastro Realizado com Sucesso!" }, mensagens);
+            Assert.Equal(arquivos, new[] { "ArquivoChavePrimariaInter", "ArquivoCertificadoInter", "ArquivoChavePrivadaC6Bank", "ArquivoCertificadoC6Bank" }.Select(coluna =>
+                Banco.Valor("SELECT P." + coluna + " FROM PIXCredenciais P JOIN Cliente C ON C.Codigo = P.CodPIX WHERE C.Nome = 'PIX dos Arquivos'")));
         }
     }
 }
