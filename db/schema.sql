@@ -262,6 +262,12 @@ CREATE TABLE Estoque (
     Observacao varchar(200)
 )
 GO
+-- Uma entrada ('E') soma a sua quantidade ao estoque atual do produto na mesma empresa.
+CREATE TRIGGER EstoqueEntrada ON Estoque AFTER INSERT AS
+UPDATE ProdutoEstoque SET EstoqueAtual = EstoqueAtual +
+    (SELECT SUM(i.Quantidade) FROM inserted i WHERE i.TipoMovimento = 'E' AND i.CodProduto = ProdutoEstoque.CodProduto AND i.CodEmp = ProdutoEstoque.CodEmp)
+WHERE EXISTS (SELECT 1 FROM inserted i WHERE i.TipoMovimento = 'E' AND i.CodProduto = ProdutoEstoque.CodProduto AND i.CodEmp = ProdutoEstoque.CodEmp)
+GO
 CREATE TABLE EAN (
     EAN varchar(20) NOT NULL,
     CodProduto int NOT NULL

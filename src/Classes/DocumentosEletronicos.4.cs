@@ -54,7 +54,7 @@ namespace Principal.Classes
                 foreach (listagemNota nota in notas)
                 {
                     SqlCommand comando = new SqlCommand("UPDATE NotaFiscalD SET " + campo + " = (SELECT " + campo + " FROM Produto WHERE Codigo = @CodProduto) " +
-                        "WHERE CodProduto = @CodProduto AND CodNotaFiscalC IN (SELECT Codigo FROM NotaFiscalC WHERE NumeroNota = @NumeroNota AND CodEmp = @CodEmp AND Status = 'PENDENTE')", conn.conectar());
+                        "WHERE CodProduto = @CodProduto AND CodNotaFiscalC IN (SELECT Codigo FROM NotaFiscalC WHERE NumeroNota = @NumeroNota AND CodEmp = @CodEmp AND Status = 'PENDENTE' AND ModeloNota = 'NFE')", conn.conectar());
                     comando.Parameters.AddWithValue("@CodProduto", codProduto);
                     comando.Parameters.AddWithValue("@NumeroNota", nota.numeroNota);
                     comando.Parameters.AddWithValue("@CodEmp", codEmp);

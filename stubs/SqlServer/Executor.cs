@@ -22,6 +22,8 @@ sealed class Executor : IDisposable
     bool semContagem, apenasAnalise;
     long idTransacao;
     public string Banco = "master";
+    /// <summary>While a trigger is translated: its table, whose columns "inserted" has.</summary>
+    public string Gatilho;
     public long LinhasAfetadas;
     public int NivelTransacao;
 
@@ -224,6 +226,19 @@ sealed class Executor : IDisposable
                     }
                     return;
                 }
+            case CreateTriggerStatement gt when gt.TriggerType == TriggerType.After && gt.TriggerActions.All(a => a.TriggerActionType == TriggerActionType.Insert):
+                {
+                    // SQLite runs the body once per inserted row, "inserted" being that row (NEW).
+                    Gatilho = gt.TriggerObject.Name.BaseIdentifier.Value;
+                    try
+                    {
+                        var corpo = gt.StatementList.Statements.Select(x => x is UpdateStatement u ? new Tradutor(u, this).Atualizacao(u, out _)
+                            : throw new ErroSql(102, "Only UPDATE is supported in a trigger by this server.", 15));
+                        Executar("CREATE TRIGGER " + Tradutor.Aspas(gt.Name.BaseIdentifier.Value) + " AFTER INSERT ON " + Tradutor.Aspas(Gatilho) + " BEGIN " + string.Join("; ", corpo) + "; END", null);
+                    }
+                    finally { Gatilho = null; }
+                    return;
+                }
             case CreateTableStatement ct:
                 {
                     string nome = ct.SchemaObjectName.BaseIdentifier.Value;
@@ -364,7 +379,7 @@ sealed class Executor : IDisposable
     {
         var colunas = new List<(string, TipoSql, bool)>();
         using var cmd = Comando("SELECT name, type, pk FROM pragma_table_info($t, 'temp') UNION ALL SELECT name, type, pk FROM pragma_table_info($t, 'main') WHERE NOT EXISTS (SELECT 1 FROM pragma_table_info($t, 'temp'))", null);
-        cmd.Parameters.AddWithValue("$t", Tradutor.NomeTabela(tabela));
+        cmd.Parameters.AddWithValue("$t", Gatilho != null && tabela.Equals("inserted", StringComparison.OrdinalIgnoreCase) ? Gatilho : Tradutor.NomeTabela(tabela));
         using var r = cmd.ExecuteReader();
         while (r.Read())
             colunas.Add((r.GetString(0), TipoSql.De(r.GetString(1)) ?? TipoSql.De("nvarchar(max)"), r.GetString(1) == "INTEGER" && r.GetInt64(2) == 1));

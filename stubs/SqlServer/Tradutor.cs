@@ -112,6 +112,8 @@ sealed class Tradutor
             case QuerySpecification q: return RegraConsulta(q);
             case SelectScalarExpression s when s.ColumnName != null: return Tr(s.Expression) + " AS " + Aspas(s.ColumnName.Value);
             case SelectSetVariable s: return Tr(s.Expression);
+            case NamedTableReference n when executor.Gatilho != null && n.SchemaObject.BaseIdentifier.Value.Equals("inserted", StringComparison.OrdinalIgnoreCase):
+                return "(SELECT " + string.Join(", ", executor.Colunas("inserted").Select(c => "NEW." + Aspas(c.Nome) + " AS " + Aspas(c.Nome))) + ") AS " + Aspas(n.Alias?.Value ?? "inserted");
             case NamedTableReference n:
                 return Aspas(NomeTabela(n.SchemaObject.BaseIdentifier.Value)) + (n.Alias != null ? " AS " + Aspas(n.Alias.Value) : "");
             case VariableTableReference v:

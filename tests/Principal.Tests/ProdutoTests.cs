@@ -101,6 +101,7 @@ namespace Principal.Tests
             Assert.Equal(0m, Banco.Valor("SELECT PrecoVenda FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 2", codigo));
             Assert.Equal(2, Banco.Valor("SELECT COUNT(*) FROM ProdutoEstoque WHERE CodProduto = @p0", codigo));
             Assert.Equal(12m, Banco.Valor("SELECT Quantidade FROM Estoque WHERE CodProduto = @p0 AND TipoMovimento = 'E' AND CodEmp = 1", codigo));
+            Assert.Equal(new object[] { 12m, 0m }, new[] { 1, 2 }.Select(empresa => Banco.Valor("SELECT EstoqueAtual FROM ProdutoEstoque WHERE CodProduto = @p0 AND CodEmp = @p1", codigo, empresa)));
             Assert.Equal(2, Banco.Valor("SELECT COUNT(*) FROM EAN WHERE CodProduto = @p0 AND EAN IN ('7891000100103', '7891000100110')", codigo));
             Assert.NotNull(Banco.Valor("SELECT Imagem FROM Produto WHERE Codigo = @p0", codigo));
         }
@@ -163,6 +164,8 @@ namespace Principal.Tests
             Banco.Valor("INSERT INTO ProdutoFornecedor (CodProduto, CodFornecedor, NomeFornecedor, CodProdutoFornecedor, QuantidadeEmbalagem) VALUES (@p0, 7, 'Cerealista', 'ARZ-1', 10)", codigo);
             int nota = Banco.Inserir("INSERT INTO NotaFiscalC (CodEmp, NumeroNota, ModeloNota, Status) VALUES (1, 4321, 'NFE', 'PENDENTE')");
             Banco.Valor("INSERT INTO NotaFiscalD (CodNotaFiscalC, CodProduto, NCM, CSTPisCofins) VALUES (@p0, @p1, '10063021', '01')", nota, codigo);
+            int nfce = Banco.Inserir("INSERT INTO NotaFiscalC (CodEmp, NumeroNota, ModeloNota, Status) VALUES (1, 4321, 'NFCE', 'PENDENTE')");
+            Banco.Valor("INSERT INTO NotaFiscalD (CodNotaFiscalC, CodProduto, NCM, CSTPisCofins) VALUES (@p0, @p1, '10063021', '01')", nfce, codigo);
             var mensagens = NaTela(() => new Produto(), tela =>
             {
                 Digitar(tela, "txbCodigo", codigo.ToString());
@@ -182,6 +185,7 @@ namespace Principal.Tests
             Assert.Equal(3, mensagens.Count);
             Assert.Equal("Arroz parboilizado", Banco.Valor("SELECT DescricaoNCM FROM Produto WHERE Codigo = @p0", codigo));
             Assert.Equal("10063011", Banco.Valor("SELECT NCM FROM NotaFiscalD WHERE CodNotaFiscalC = @p0", nota));
+            Assert.Equal("10063021", Banco.Valor("SELECT NCM FROM NotaFiscalD WHERE CodNotaFiscalC = @p0", nfce));
             Assert.Equal(25m, Banco.Valor("SELECT PrecoCusto FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", kit));
             Assert.Equal(new DateTime(2026, 12, 31), Banco.Valor("SELECT DataFimPromocao FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", codigo));
             Assert.Equal("ARZ-1", Banco.Valor("SELECT CodProdutoFornecedor FROM ProdutoFornecedor WHERE CodProduto = @p0 AND CodFornecedor = 7", codigo));
