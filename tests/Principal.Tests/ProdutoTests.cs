@@ -22,6 +22,15 @@ namespace Principal.Tests
             C<Control>(tela, "txbDescricaoResumida").Focus();
         }
 
+        /// <summary>What a new product needs: description, section 1 and prices.</summary>
+        static void Preencher(Produto tela, string descricao, string custo, string venda)
+        {
+            Por(tela, "txbDescricao", descricao);
+            Digitar(tela, "txbCodSecao", "1");
+            Por(tela, "txbPrecoCusto", custo);
+            Por(tela, "txbPrecoVenda", venda);
+        }
+
         static void Salvar(Produto tela) => Ui.Campo<ToolStripMenuItem>(tela, "salvarToolStripMenuItem").PerformClick();
 
         static void Parametro(string nome, string valor) =>
@@ -112,10 +121,7 @@ namespace Principal.Tests
             Ncm("10063021", "Arroz semibranqueado");
             var mensagens = ComParametros(() => NaTela(() => new Produto(), tela =>
             {
-                Por(tela, "txbDescricao", "Produto Fiscal");
-                Digitar(tela, "txbCodSecao", "1");
-                Por(tela, "txbPrecoCusto", "1,00");
-                Por(tela, "txbPrecoVenda", "2,00");
+                Preencher(tela, "Produto Fiscal", "1,00", "2,00");
                 Salvar(tela);
                 Por(tela, "txbNCM", "10063021");
                 Salvar(tela);
@@ -219,10 +225,7 @@ namespace Principal.Tests
         {
             var mensagens = ComParametros(() => NaTela(() => new Produto(), tela =>
             {
-                Por(tela, "txbDescricao", "Cafe Etiquetado");
-                Digitar(tela, "txbCodSecao", "1");
-                Por(tela, "txbPrecoCusto", "8,00");
-                Por(tela, "txbPrecoVenda", "12,00");
+                Preencher(tela, "Cafe Etiquetado", "8,00", "12,00");
                 Salvar(tela);
             }, (Action<Form>)(f =>
             {
