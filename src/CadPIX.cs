@@ -158,9 +158,9 @@ namespace Principal
         {
             ACBrPIXCD.Config.ProxyPort = 0;
             txbCodigo.Focus();
-            comando.Connection = conn.conectar();
             try
             {
+                comando.Connection = conn.conectar();
                 conn.conectar();
             }
             catch (System.Data.SqlClient.SqlException ex)
@@ -461,7 +461,8 @@ namespace Principal
 
         /// <summary>
         /// Deletion is refused when ContaReceber has any row with this code as CodCliente. The log
-        /// entry is written before the delete runs.
+        /// entry is written before the delete runs, which, like load and update, only touches a
+        /// TipoCliente 'PIX' row.
         /// </summary>
         private void excluirToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -480,7 +481,7 @@ namespace Principal
 
                 conn.desconectar();
                 conn.conectar();
-                comando.CommandText = "delete from Cliente where Codigo = @Codigo";
+                comando.CommandText = "delete from Cliente where Codigo = @Codigo and TipoCliente = 'PIX'";
                 // comando is a shared field, so parameters left from an earlier use are cleared
                 // before @Codigo is added.
                 comando.Parameters.Clear();
@@ -723,6 +724,7 @@ namespace Principal
             txbTaxa.Text = "0,00";
             chkInativo.Checked = false;
             cmbPSP.Text = "";
+            cmbTipoChave.Text = "";
             txbCodigo.Enabled = true;
             txbCodigo.Text = "";
             txbDescricao.Text = "";
@@ -2637,6 +2639,7 @@ namespace Principal
             // 
             cmbTipoChave.DropDownStyle = ComboBoxStyle.DropDownList;
             cmbTipoChave.FormattingEnabled = true;
+            cmbTipoChave.Items.AddRange(new object[] { "", "CPF", "CNPJ", "E-mail", "Telefone", "Aleatória" });
             cmbTipoChave.Location = new Point(210, 168);
             cmbTipoChave.Name = "cmbTipoChave";
             cmbTipoChave.Size = new Size(180, 21);

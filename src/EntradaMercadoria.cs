@@ -346,9 +346,9 @@ namespace Principal
                                     // Takes the highest product code as the one just registered by
                                     // the Produto form.
                                     int codigoSiscom = buscaCodProduto();
-                                    // Formatted with two decimals here, against three at line 230,
-                                    // then turned into a dot-decimal string the same way.
-                                    string valorPacoteSql = valorPacote.ToString("N2");
+                                    // Formatted with three decimals, as the packaging quantity of a
+                                    // linked item, then turned into a dot-decimal string.
+                                    string valorPacoteSql = valorPacote.ToString("N3");
                                     valorPacoteSql = valorPacoteSql.Replace(".", "");
                                     valorPacoteSql = valorPacoteSql.Replace(',', '.');
                                     conn.desconectar();

@@ -137,6 +137,7 @@ namespace Principal
                         else
                         {
                             MessageBox.Show("NCM não encontrado, verifique se o cadastro existe!!!", "Cadastro", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            conn.desconectar();
                             return;
                         }
                         conn.desconectar();
@@ -704,7 +705,7 @@ namespace Principal
                     string dataIniPromocao = txbDataInicialPromocao.Text;
                     string dataFimPromocao = txbDataFinalPromocao.Text;
                     // The start and end dates are compared only when a start date exists. An empty
-                    // end date with a start date makes Convert.ToDateTime throw here.
+                    // end date leaves the promotion open, so it is never before the start.
                     if (txbDataInicialPromocao.Text != "")
                     {
                         dataIniPromocao = DateTime.Parse(txbDataInicialPromocao.Text).ToString("yyyy-MM-dd");
@@ -714,7 +715,7 @@ namespace Principal
                         }
 
                         DateTime dtini = Convert.ToDateTime(txbDataInicialPromocao.Text);
-                        DateTime dtfim = Convert.ToDateTime(txbDataFinalPromocao.Text);
+                        DateTime dtfim = txbDataFinalPromocao.Text == "" ? DateTime.MaxValue : Convert.ToDateTime(txbDataFinalPromocao.Text);
                         int result = DateTime.Compare(Convert.ToDateTime(dtini), dtfim);
                         // A positive Compare result means the start is after the end. Equal dates
                         // are accepted, which allows a one-day promotion.
@@ -881,8 +882,9 @@ namespace Principal
 
 
                     // The outer try catches failures from the steps after the UPDATE. Its catch
-                    // returns, which skips the supplier, label and discount steps and leaves the
-                    // form filled in.
+                    // rebuilds the supplier links when they were already deleted, then returns,
+                    // which skips the label and discount steps and leaves the form filled in.
+                    bool fornecedoresExcluidos = false;
                     try
                     {
                         try
@@ -1022,11 +1024,12 @@ namespace Principal
                         conn.conectar();
                         comando.Parameters.Clear();
                         // The supplier links are deleted here and rebuilt by
-                        // insereProdutoFornecedor near the end. If a later step fails, the product
-                        // is left without suppliers.
+                        // insereProdutoFornecedor near the end, or in the catch below if a later
+                        // step fails.
                         comando.CommandText = "delete from ProdutoFornecedor where CodProduto = @Codigo";
                         comando.Parameters.AddWithValue("@Codigo", txbCodigo.Text);
                         comando.ExecuteNonQuery();
+                        fornecedoresExcluidos = true;
                         conn.desconectar();
 
                         conn.desconectar();
@@ -1102,27 +1105,28 @@ namespace Principal
                                     "Nota Fiscal Eletrônica", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1).ToString().ToUpper() == "YES")
                                 {
                                     string notasAtualizadas = "";
+                                    bool falhouAtualizacaoNotas = false;
                                     if (ncmAtual != txbNCM.Text)
                                     {
-                                        // A false return from these updates is ignored, so the
-                                        // success message appears even if an update failed.
+                                        // A false return from any of these updates replaces the
+                                        // success message with a failure message.
                                         if (!documento.atualizaNCMProdutosNotas(resultadoNotaFiscal, txbCodigo.Text, codigoempresa))
                                         {
-
+                                            falhouAtualizacaoNotas = true;
                                         }
                                     }
                                     if (cstPisCofinsAtual != cmbCSTPISCOFINS.Text)
                                     {
                                         if (!documento.atualizaCSTPisCofinsProdutosNotas(resultadoNotaFiscal, txbCodigo.Text, codigoempresa))
                                         {
-
+                                            falhouAtualizacaoNotas = true;
                                         }
                                     }
                                     if (codTributacaoAtual != txbCodTributacao.Text)
                                     {
                                         if (!documento.atualizaDadosFiscaisProdutoNota(resultadoNotaFiscal, txbCodigo.Text, codigoempresa))
                                         {
-
+                                            falhouAtualizacaoNotas = true;
                                         }
                                     }
                                     // Builds a " / "-separated list of the affected invoice
@@ -1131,8 +1135,11 @@ namespace Principal
                                     {
                                         notasAtualizadas = notasAtualizadas + " / " + resultadoNotaFiscal[i].numeroNota;
                                     }
-                                    MessageBox.Show("Atualização dos produtos realizadas com sucesso! \n" +
-                                        "Lista de Notas Afetadas: \n\n" + notasAtualizadas + "\n\nBUSQUE A NOTA NOVAMENTE NO EMISSOR PARA ATUALIZAR AS INFORMAÇÕES", "Atualização");
+                                    if (falhouAtualizacaoNotas)
+                                        MessageBox.Show("Falha ao atualizar os dados fiscais das notas: \n\n" + notasAtualizadas, "Atualização", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                    else
+                                        MessageBox.Show("Atualização dos produtos realizadas com sucesso! \n" +
+                                            "Lista de Notas Afetadas: \n\n" + notasAtualizadas + "\n\nBUSQUE A NOTA NOVAMENTE NO EMISSOR PARA ATUALIZAR AS INFORMAÇÕES", "Atualização");
                                 }
                             }
                         }
@@ -1172,6 +1179,8 @@ namespace Principal
                     catch (Exception er)
                     {
                         MessageBox.Show(er.Message);
+                        if (fornecedoresExcluidos)
+                            insereProdutoFornecedor(txbCodigo.Text);
                         return;
                     }
 

@@ -305,6 +305,8 @@ namespace Principal.Classes
 
             NFSeRepositorio repo = new NFSeRepositorio();
             NFSeDocumento d = repo.Carregar(codigoEmpresa, codigoNFSe);
+            // A cancelled note is final and is returned without cancelling again.
+            if (d.Status == "CANCELADA") return d;
             if (String.IsNullOrWhiteSpace(d.Chave))
                 throw new InvalidOperationException(
                     "A nota não tem chave autorizada.");

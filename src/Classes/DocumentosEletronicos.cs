@@ -386,9 +386,12 @@ namespace Principal.Classes
                 decimal freteItem = vFreteItem;                           // frete rateado do item
                 decimal vICMSItem = listaProdutosNF[ct].valorICMS;           // valor do ICMS deste item
 
-                // PIS E COFINS DA EMPRESA
-                decimal valorPisItem = Math.Round((totalProdutoItem * valorPisEmpresa) / 100, 2, MidpointRounding.AwayFromZero);
-                decimal valorCofinsItem = Math.Round((totalProdutoItem * valorCofinsEmpresa) / 100, 2, MidpointRounding.AwayFromZero);
+                // PIS E COFINS DA EMPRESA, como emitidos: só os CST 01 e 02 cobram, sobre a base
+                // sem ICMS e ICMS ST
+                bool cobraPisCofins = listaProdutosNF[ct].CSTPisCofins == "01" || listaProdutosNF[ct].CSTPisCofins == "02";
+                decimal basePisCofinsItem = BasePisCofins(Math.Round(totalProdutoItem, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].valorICMS, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].valorICMSST, 2, MidpointRounding.AwayFromZero));
+                decimal valorPisItem = cobraPisCofins ? Math.Round((basePisCofinsItem * Math.Round(valorPisEmpresa, 2, MidpointRounding.AwayFromZero)) / 100, 2, MidpointRounding.AwayFromZero) : 0;
+                decimal valorCofinsItem = cobraPisCofins ? Math.Round((basePisCofinsItem * Math.Round(valorCofinsEmpresa, 2, MidpointRounding.AwayFromZero)) / 100, 2, MidpointRounding.AwayFromZero) : 0;
 
                 // BASE BRUTA IBS/CBS
                 decimal valorBaseIBSCBS =
@@ -848,8 +851,8 @@ END
 
 
         /// <summary>
-        /// The IPI value is not rounded. The enquadramento code depends only on the CST, and the
-        /// taxed block is always built, whatever the CST.
+        /// The IPI value is not rounded. The enquadramento code depends only on the CST. The taxed
+        /// CSTs (00, 49, 50, 99) build the taxed block; the others the non-taxed one.
         /// </summary>
         private Unimake.Business.DFe.Xml.NFe.IPI IPI(string cstIPI, double percentualIPI, double baseIPI)
         {
@@ -870,13 +873,19 @@ END
             else
                 ipi.CEnq = "999";
 
-                // CST monta o bloco Trib
+            // CST monta o bloco Trib
+            if (cstIPI == "00" || cstIPI == "49" || cstIPI == "50" || cstIPI == "99")
                 ipi.IPITrib = new Unimake.Business.DFe.Xml.NFe.IPITrib
                 {
                     CST = cstIPI,
                     VBC = baseIPI,         // base do IPI
                     PIPI = percentualIPI,  // alíquota
                     VIPI = valorIPI        // valor calculado
+                };
+            else
+                ipi.IPINT = new Unimake.Business.DFe.Xml.NFe.IPINT
+                {
+                    CST = cstIPI
                 };
             
 

@@ -226,9 +226,9 @@ namespace Principal.Classes
 
 
         /// <summary>
-        /// Writes the sale to a fixed path, replacing any earlier file, then opens it. Every
-        /// exception is swallowed, so failures are silent. This includes the file being locked by a
-        /// viewer that still has the previous PDF open.
+        /// Writes the sale to a fixed path, replacing any earlier file, then opens it. A failure to
+        /// write the PDF, such as the file being locked by a viewer that still has the previous PDF
+        /// open, is shown; a failure to open the viewer is ignored.
         /// </summary>
         public void GerarPDFImpressaoVenda(string codigoVenda)
         {
@@ -708,6 +708,7 @@ namespace Principal.Classes
             }
             catch (Exception ex)
             {
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
     }

@@ -601,6 +601,10 @@ namespace Principal.Classes
                 itensParaImpressao += "</linha_dupla>\n";
                 itensParaImpressao += "</c><n> CANCELADO CANCELADO CANCELADO CANCELADO</N>\n";
                 itensParaImpressao += "</linha_dupla>\n";
+                for (int i = 0; i <= quantidadeLinhasFinalImpressao; i++)
+                {
+                    itensParaImpressao += "\n";
+                }
 
                 posPrinter.Imprimir(itensParaImpressao, false, true, true, 1);
 
@@ -766,9 +770,9 @@ namespace Principal.Classes
 
                 conn.desconectar();
 
-                // This sums every ContaReceber row of this client for this sale, whatever the
-                // payment type or paid status. That figure is printed as Valor da Compra.
-                string bCredVenda = "select isnull(sum(Valor),0) Valor from ContaReceber where CodCliente = @codCliente and CodVendaC = @codigoVenda";
+                // This sums this sale's crediário titles of the client that are still open, the
+                // same titles the balance above counts. That figure is printed as Valor da Compra.
+                string bCredVenda = "select isnull(sum(Valor),0) Valor from ContaReceber where DataPagamento is null and ValorPago is null and CodCliente = @codCliente and TipoPagamento = 'CRD' and CodVendaC = @codigoVenda";
 
                 SqlCommand cmdCredVenda = new SqlCommand(bCredVenda, conn.conectar());
                 cmdCredVenda.Parameters.AddWithValue("@codCliente", codCliente);
@@ -815,6 +819,10 @@ namespace Principal.Classes
                 itensParaImpressao += "</c><n>\n\n</N>";
                 itensParaImpressao += "</c><n>    _______________________       </N>\n";
                 itensParaImpressao += "</c><n>    " + codClienteCrediarioImpressao + "   </N>\n";
+                for (int i = 0; i <= quantidadeLinhasFinalImpressao; i++)
+                {
+                    itensParaImpressao += "\n";
+                }
 
                 posPrinter.Imprimir(itensParaImpressao, false, true, true, 1);
 

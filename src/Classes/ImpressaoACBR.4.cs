@@ -394,11 +394,11 @@ namespace Principal.Classes
                 conn.desconectar();
 
                 conn.desconectar();
-                // Only sales with a positive Acrescimo linked to this till are read. Each matching
-                // sale adds its own line to the report.
-                string sqlAcrescimo = "select isnull(Acrescimo,0) Acrescimo from VendaC vc " +
+                // Only sales with a positive Acrescimo linked to this till are read. Their sum is
+                // one line of the report, left out when there is none.
+                string sqlAcrescimo = "select sum(vc.Acrescimo) Acrescimo from VendaC vc " +
                     "join CaixaD cd on cd.CodVenda = vc.Codigo " +
-                    "where CodCaixaC = @codigoCaixaC and vc.Acrescimo > 0";
+                    "where CodCaixaC = @codigoCaixaC and vc.Acrescimo > 0 having count(*) > 0";
                 SqlCommand cmdAcresimo = new SqlCommand(sqlAcrescimo, conn.conectar());
                 cmdAcresimo.Parameters.AddWithValue("@codigoCaixaC", (object)codigoCaixaC ?? DBNull.Value);
                 conn.conectar();

@@ -38,8 +38,7 @@ namespace Principal.Classes
 
                 conn.conectar();
                 // With no matching rows, SUM returns null and the CASE yields 0, so decimal.Parse
-                // receives a number. The opening query also maps an exact zero sum to 0
-                // explicitly.
+                // receives a number. Every query also maps an exact zero sum to 0 explicitly.
                 comando.CommandText = "select " +
                                       "      case when sum(DIN) is null then 0 " +
                                        "  when sum(DIN) > 0 then sum(DIN) " +
@@ -58,7 +57,7 @@ namespace Principal.Classes
 
                 conn.conectar();
                 comando.CommandText = "select  case when sum(DIN) is null then 0 " +
-                                      "  when sum(DIN) > 0 then sum(DIN)end as Valor from CaixaD " +
+                                      "  when sum(DIN) > 0 then sum(DIN) when sum(DIN) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader r = comando.ExecuteReader();
                 r.Read();
@@ -70,7 +69,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CRD) is null then 0 " +
-                                       "  when sum(CRD) > 0 then sum(CRD)end as Valor from CaixaD " +
+                                       "  when sum(CRD) > 0 then sum(CRD) when sum(CRD) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader r1 = comando.ExecuteReader();
                 r1.Read();
@@ -82,7 +81,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CHV) is null then 0 " +
-                                       "  when sum(CHV) > 0 then sum(CHV)end as Valor from CaixaD " +
+                                       "  when sum(CHV) > 0 then sum(CHV) when sum(CHV) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader r2 = comando.ExecuteReader();
                 r2.Read();
@@ -92,7 +91,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CHV) is null then 0 " +
-                                       "  when sum(CHV) > 0 then sum(CHV)end as Valor from CaixaD " +
+                                       "  when sum(CHV) > 0 then sum(CHV) when sum(CHV) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RETIRADA'";
                 System.Data.SqlClient.SqlDataReader r8 = comando.ExecuteReader();
                 r8.Read();
@@ -104,7 +103,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CHP) is null then 0 " +
-                                       "  when sum(CHP) > 0 then sum(CHP)end as Valor from CaixaD " +
+                                       "  when sum(CHP) > 0 then sum(CHP) when sum(CHP) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader r3 = comando.ExecuteReader();
                 r3.Read();
@@ -114,7 +113,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CHP) is null then 0 " +
-                                       "  when sum(CHP) > 0 then sum(CHP)end as Valor from CaixaD " +
+                                       "  when sum(CHP) > 0 then sum(CHP) when sum(CHP) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RETIRADA'";
                 System.Data.SqlClient.SqlDataReader r9 = comando.ExecuteReader();
                 r9.Read();
@@ -125,7 +124,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CRC) is null then 0 " +
-                                       "  when sum(CRC) > 0 then sum(CRC)end as Valor from CaixaD " +
+                                       "  when sum(CRC) > 0 then sum(CRC) when sum(CRC) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader r4 = comando.ExecuteReader();
                 r4.Read();
@@ -138,7 +137,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(PIX) is null then 0 " +
-                                      "  when sum(PIX) > 0 then sum(PIX)end as Valor from CaixaD " +
+                                      "  when sum(PIX) > 0 then sum(PIX) when sum(PIX) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader rPix = comando.ExecuteReader();
                 rPix.Read();
@@ -151,7 +150,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(TKT) is null then 0 " +
-                                      "  when sum(TKT) > 0 then sum(TKT)end as Valor from CaixaD " +
+                                      "  when sum(TKT) > 0 then sum(TKT) when sum(TKT) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'VENDA'";
                 System.Data.SqlClient.SqlDataReader rTkt = comando.ExecuteReader();
                 rTkt.Read();
@@ -170,7 +169,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(DIN) is null then 0 " +
-                                       "  when sum(DIN) > 0 then sum(DIN)end as Valor from CaixaD " +
+                                       "  when sum(DIN) > 0 then sum(DIN) when sum(DIN) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RECEBIMENTO'";
                 System.Data.SqlClient.SqlDataReader r5 = comando.ExecuteReader();
                 r5.Read();
@@ -182,7 +181,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CHV) is null then 0 " +
-                                       "  when sum(CHV) > 0 then sum(CHV)end as Valor from CaixaD " +
+                                       "  when sum(CHV) > 0 then sum(CHV) when sum(CHV) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RECEBIMENTO'";
                 System.Data.SqlClient.SqlDataReader r6 = comando.ExecuteReader();
                 r6.Read();
@@ -194,7 +193,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CHP) is null then 0 " +
-                                       "  when sum(CHP) > 0 then sum(CHP)end as Valor from CaixaD " +
+                                       "  when sum(CHP) > 0 then sum(CHP) when sum(CHP) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RECEBIMENTO'";
                 System.Data.SqlClient.SqlDataReader r7 = comando.ExecuteReader();
                 r7.Read();
@@ -207,7 +206,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(CRC) is null then 0 " +
-                                       "  when sum(CRC) > 0 then sum(CRC)end as Valor from CaixaD " +
+                                       "  when sum(CRC) > 0 then sum(CRC) when sum(CRC) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RECEBIMENTO'";
                 System.Data.SqlClient.SqlDataReader r11 = comando.ExecuteReader();
                 r11.Read();
@@ -220,7 +219,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(PIX) is null then 0 " +
-                                      "  when sum(PIX) > 0 then sum(PIX)end as Valor from CaixaD " +
+                                      "  when sum(PIX) > 0 then sum(PIX) when sum(PIX) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RECEBIMENTO'";
                 System.Data.SqlClient.SqlDataReader rPix1 = comando.ExecuteReader();
                 rPix1.Read();
@@ -230,7 +229,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(TKT) is null then 0 " +
-                                      "  when sum(TKT) > 0 then sum(TKT)end as Valor from CaixaD " +
+                                      "  when sum(TKT) > 0 then sum(TKT) when sum(TKT) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RECEBIMENTO'";
                 System.Data.SqlClient.SqlDataReader rTkt1 = comando.ExecuteReader();
                 rTkt1.Read();
@@ -251,7 +250,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(DIN) is null then 0 " +
-                                       "  when sum(DIN) > 0 then sum(DIN)end as Valor from CaixaD " +
+                                       "  when sum(DIN) > 0 then sum(DIN) when sum(DIN) = 0 then 0 end as Valor from CaixaD " +
                                       "where CodCaixaC = @codigoCaixaC and Tipo = 'RETIRADA'";
                 System.Data.SqlClient.SqlDataReader r10 = comando.ExecuteReader();
                 r10.Read();
@@ -262,7 +261,7 @@ namespace Principal.Classes
                 conn.conectar();
                 comando.CommandText = "select " +
                                       "      case when sum(DIN) is null then 0 " +
-                                       "  when sum(DIN) > 0 then sum(DIN)end as Valor from CaixaD " +
+                                       "  when sum(DIN) > 0 then sum(DIN) when sum(DIN) = 0 then 0 end as Valor from CaixaD " +
                      "where CodCaixaC = @codigoCaixaC and Tipo = 'ACRESCIMO'";
                 System.Data.SqlClient.SqlDataReader rA = comando.ExecuteReader();
                 rA.Read();
@@ -637,10 +636,10 @@ namespace Principal.Classes
         public void impressaoBaixaGrafico(string codigoBaixa)
         {
             conn.desconectar();
-            float valorBaixa = 0;
-            float valorTotal = 0;
-            float Acrescimo = 0;
-            float Desconto = 0;
+            decimal valorBaixa = 0;
+            decimal valorTotal = 0;
+            decimal Acrescimo = 0;
+            decimal Desconto = 0;
             string CodCliente = "";
             string NomeCliente = "";
             string titulos = "";
@@ -661,9 +660,9 @@ namespace Principal.Classes
             {
                 data.Read();
 
-                valorBaixa = float.Parse(data["ValorBaixa"].ToString());
-                Acrescimo = float.Parse(data["Acrescimo"].ToString());
-                Desconto = float.Parse(data["Desconto"].ToString());
+                valorBaixa = decimal.Parse(data["ValorBaixa"].ToString());
+                Acrescimo = decimal.Parse(data["Acrescimo"].ToString());
+                Desconto = decimal.Parse(data["Desconto"].ToString());
                 CodCliente = data["CodCliente"].ToString();
                 NomeCliente = data["NomeCliente"].ToString();
                 titulos = data["Titulos"].ToString();
@@ -889,15 +888,12 @@ namespace Principal.Classes
 
                 cortaPapelImpressora = iniCentralizador.IniReadValue("PDV", "CORTA_PAPEL");
 
-                // The eight extra feed lines are added to the shared field, not to a local. The
-                // field is reset only when LINHASFINALIMPRESSAO holds a value, so with an empty
-                // key each call adds eight more, and later slips in this class also get the larger
-                // count.
-                quantidadeLinhasFinalImpressao += 8;
+                // The eight extra feed lines are added to this slip's count only, so the shared
+                // field keeps the configured value for later calls and slips.
 
 
 
-                for (int i = 0; i <= quantidadeLinhasFinalImpressao; i++)
+                for (int i = 0; i <= quantidadeLinhasFinalImpressao + 8; i++)
                 {
                     impressao += Environment.NewLine;
                 }

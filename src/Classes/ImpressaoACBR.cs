@@ -163,9 +163,8 @@ namespace Principal.Classes
                     nomeClienteImpresso = listaPagamento[0].nomeCliente;
 
                     // For a ticket (TKT) payment, the customer is taken from the ticket linked to
-                    // this sale instead of the payment row. The name is also copied into the
-                    // header name, so the header can pair the store-credit code with the ticket
-                    // customer's name.
+                    // this sale instead of the payment row. The header name is read again for the
+                    // header's own code, so code and name stay of the same customer.
                     for (int i = 0; i < listaPagamento.Count; i++)
                     {
                         if (listaPagamento[i].tipoPagamento == "TKT")
@@ -185,7 +184,7 @@ namespace Principal.Classes
                             conn.desconectar();
 
                             nomeClienteImpresso = campo.buscaCampoTabela("Nome", "Cliente", codClienteImpresso);
-                            nomeClienteImpressao = campo.buscaCampoTabela("Nome", "Cliente", codClienteImpresso);
+                            nomeClienteImpressao = campo.buscaCampoTabela("Nome", "Cliente", codClienteImpressao);
                             impressaoTicket = true;
                         }
                     }

@@ -229,9 +229,8 @@ namespace Principal.Classes
                 prestador, tomador,
                 new XElement(n + "serv", new XElement(n + "locPrest", new XElement(n + "cLocPrestacao", d.MunicipioPrestacao)),
                     new XElement(n + "cServ", new XElement(n + "cTribNac", primeiro.CodigoNacional),
-                        d.Ambiente == 2 ? new XElement(n + "cNBS", primeiro.NBS) : null,
                         new XElement(n + "xDescServ", discriminacao),
-                        d.Ambiente == 1 ? new XElement(n + "cNBS", primeiro.NBS) : null), GrupoObra(n, d)), valores);
+                        new XElement(n + "cNBS", primeiro.NBS)), GrupoObra(n, d)), valores);
             var doc = new XDocument(new XDeclaration("1.0", "utf-8", null), new XElement(n + "DPS", new XAttribute("versao", "1.01"), inf));
             using (var ms = new MemoryStream())
             {

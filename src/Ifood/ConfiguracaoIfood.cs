@@ -177,6 +177,7 @@ namespace Principal.Ifood
             }
             catch (Exception ex)
             {
+                conn.desconectar();
                 MessageBox.Show(ex.Message);
                 // Returns early so that the success message only appears when no exception was
                 // thrown.
@@ -227,6 +228,7 @@ namespace Principal.Ifood
                         txbDataGeracao.Text = reg["DataHoraGeracaoToken"].ToString();
                     }
                 }
+                reg.Close();
             }
             catch (Exception ex)
             {

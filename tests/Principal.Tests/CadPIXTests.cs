@@ -131,6 +131,7 @@ namespace Principal.Tests
                 Digitar(tela, "txbDescricao", "PIX Gravado");
                 Digitar(tela, "txbNomeConta", conta.ToString());
                 C<ComboBox>(tela, "cmbPSP").Text = "Cielo";
+                C<ComboBox>(tela, "cmbTipoChave").Text = "CNPJ";
                 C<TextBox>(tela, "txbClientIDCielo").Text = "cielo-id";
                 C<TextBox>(tela, "txtChavePIXC6Bank").Text = "c6@chave";
                 Clicar(tela, "toolGravar");
@@ -139,6 +140,7 @@ namespace Principal.Tests
 
                 codigo = Convert.ToInt32(Banco.Valor("SELECT Codigo FROM Cliente WHERE Nome = 'PIX Gravado' AND TipoCliente = 'PIX'"));
                 Digitar(tela, "txbCodigo", codigo.ToString());
+                Assert.Equal("CNPJ", Texto(tela, "cmbTipoChave"));
                 Digitar(tela, "txbDescricao", "PIX Regravado");
                 C<TextBox>(tela, "txbClientIDCielo").Text = "cielo-id-2";
                 Clicar(tela, "toolGravar");
@@ -146,6 +148,7 @@ namespace Principal.Tests
             Assert.Equal(new[] { "Cadastro Realizado com Sucesso!", "Atualização Realizada com Sucesso!" }, mensagens);
             Assert.Equal("PIX Regravado", Banco.Valor("SELECT Apelido FROM Cliente WHERE Codigo = @p0", codigo));
             Assert.Equal("ADMIN", Banco.Valor("SELECT UsuarioUltimaGravacao FROM Cliente WHERE Codigo = @p0", codigo));
+            Assert.Equal("CNPJ", Banco.Valor("SELECT TipoChave FROM Cliente WHERE Codigo = @p0", codigo));
             Assert.Equal("cielo-id-2", Banco.Valor("SELECT ClientIDCielo FROM PIXCredenciais WHERE CodPIX = @p0", codigo));
             Assert.Equal("c6@chave", Banco.Valor("SELECT ChavePIXC6Bank FROM PIXCredenciais WHERE CodPIX = @p0", codigo));
             Assert.Equal(1, Banco.Valor("SELECT COUNT(*) FROM PIXCredenciais WHERE CodPIX = @p0", codigo));
@@ -157,6 +160,7 @@ namespace Principal.Tests
             int conta = Conta("Banco da Exclusão");
             int emUso = ContaPix("PIX Em Uso", conta);
             int livre = ContaPix("PIX Livre", conta);
+            int cliente = Banco.Inserir("INSERT INTO Cliente (Nome, Apelido, TipoCliente) VALUES ('Cliente Comum', 'Cliente Comum', 'CLIENTE')");
             Banco.Valor("INSERT INTO ContaReceber (CodCliente) VALUES (@p0)", emUso);
             var mensagens = NaTela(tela =>
             {
@@ -168,11 +172,16 @@ namespace Principal.Tests
                 Assert.Equal(livre.ToString(), Texto(tela, "txbCodigo"));
                 Clicar(tela, "toolExcluir");
                 Assert.Equal("", Texto(tela, "txbCodigo"));
-            }, DialogResult.Yes, DialogResult.OK, DialogResult.No, DialogResult.OK, DialogResult.Yes);
+                // Another client type's code, typed without leaving the box.
+                C<TextBox>(tela, "txbCodigo").Text = cliente.ToString();
+                Clicar(tela, "toolExcluir");
+            }, DialogResult.Yes, DialogResult.OK, DialogResult.No, DialogResult.OK, DialogResult.Yes, DialogResult.OK, DialogResult.Yes);
             Assert.Equal(new[] { "Deseja realmente excluir?", "Cadastro não pode ser excluido, pois já existe registro!",
-                "Deseja realmente excluir?", "Cuidado, você pode perder informações", "Deseja realmente excluir?", "Cadastro Excluido com Sucesso!" }, mensagens);
+                "Deseja realmente excluir?", "Cuidado, você pode perder informações", "Deseja realmente excluir?", "Cadastro Excluido com Sucesso!",
+                "Deseja realmente excluir?", "Cadastro Excluido com Sucesso!" }, mensagens);
             Assert.Equal(1, Banco.Valor("SELECT COUNT(*) FROM Cliente WHERE Codigo = @p0", emUso));
             Assert.Equal(0, Banco.Valor("SELECT COUNT(*) FROM Cliente WHERE Codigo = @p0", livre));
+            Assert.Equal(1, Banco.Valor("SELECT COUNT(*) FROM Cliente WHERE Codigo = @p0", cliente));
             Assert.Equal("DELETE", Banco.Valor("SELECT Acao FROM Log WHERE Registro = 'PIX Livre' AND Tela = 'PIX' AND Usuario = 'ADMIN'"));
         }
 

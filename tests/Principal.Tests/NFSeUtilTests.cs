@@ -58,7 +58,7 @@ namespace Principal.Tests
             Assert.Equal("150.00", (string)inf.Descendants(n + "vServ").Single());
             Assert.Equal("10.00", (string)inf.Descendants(n + "vDescIncond").Single());
             Assert.Equal("Troca de óleo\nOS: 55\nPlaca: ABC1D23", (string)inf.Descendants(n + "xDescServ").Single());
-            Assert.Equal(new[] { "cTribNac", "cNBS", "xDescServ" }, inf.Descendants(n + "cServ").Single().Elements().Select(e => e.Name.LocalName));
+            Assert.Equal(new[] { "cTribNac", "xDescServ", "cNBS" }, inf.Descendants(n + "cServ").Single().Elements().Select(e => e.Name.LocalName));
             Assert.Null(inf.Descendants(n + "obra").FirstOrDefault());
         }
 

@@ -183,6 +183,13 @@ namespace Principal.Tests
                 Por(tela, "txbDataFinalPromocao", "31/12/2026");
                 Salvar(tela);
                 Assert.Equal("", C<TextBox>(tela, "txbDescricao").Text);
+                Assert.Equal(new DateTime(2026, 12, 31), Banco.Valor("SELECT DataFimPromocao FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", codigo));
+
+                // A promotion with a start date and no end date.
+                Digitar(tela, "txbCodigo", codigo.ToString());
+                Por(tela, "txbDataFinalPromocao", "");
+                Salvar(tela);
+                Assert.Equal("", C<TextBox>(tela, "txbDescricao").Text);
             }, DialogResult.OK, DialogResult.Yes);
             Assert.Equal("Data fim da promoção menor que a data inicio da promoção", mensagens[0]);
             Assert.Equal("Existem notas fiscais pendentes com este produto, deseja atualizar os dados fiscais das notas?", mensagens[1]);
@@ -193,7 +200,8 @@ namespace Principal.Tests
             Assert.Equal("10063011", Banco.Valor("SELECT NCM FROM NotaFiscalD WHERE CodNotaFiscalC = @p0", nota));
             Assert.Equal("10063021", Banco.Valor("SELECT NCM FROM NotaFiscalD WHERE CodNotaFiscalC = @p0", nfce));
             Assert.Equal(25m, Banco.Valor("SELECT PrecoCusto FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", kit));
-            Assert.Equal(new DateTime(2026, 12, 31), Banco.Valor("SELECT DataFimPromocao FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", codigo));
+            Assert.Equal(new DateTime(2026, 12, 20), Banco.Valor("SELECT DataInicioPromocao FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", codigo));
+            Assert.Equal(new DateTime(1900, 1, 1), Banco.Valor("SELECT DataFimPromocao FROM ProdutoPreco WHERE CodProduto = @p0 AND CodEmp = 1", codigo));
             Assert.Equal("ARZ-1", Banco.Valor("SELECT CodProdutoFornecedor FROM ProdutoFornecedor WHERE CodProduto = @p0 AND CodFornecedor = 7", codigo));
             Assert.Equal(1, Banco.Valor("SELECT COUNT(*) FROM ProdutoFornecedor WHERE CodProduto = @p0", codigo));
             Assert.Equal(1, Banco.Valor("SELECT COUNT(*) FROM EAN WHERE CodProduto = @p0", codigo));
