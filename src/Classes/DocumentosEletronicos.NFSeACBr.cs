@@ -86,8 +86,8 @@ namespace Principal.Classes
 
         ConsultaTributacaoProduto tributacao = new ConsultaTributacaoProduto();
 
-        IniFile ini = new IniFile(System.Environment.CurrentDirectory.ToString() + "\\" + @"Parametros.ini");
-        IniFile iniACBRLib = new IniFile(System.Environment.CurrentDirectory.ToString() + "\\" + @"ACBRLib.ini");
+        IniFile ini = new IniFile(System.Environment.CurrentDirectory + "\\" + @"Parametros.ini");
+        IniFile iniACBRLib = new IniFile(System.Environment.CurrentDirectory + "\\" + @"ACBRLib.ini");
 
 
         List<Produtos> listaProdutos = new List<Produtos>();
@@ -132,7 +132,7 @@ namespace Principal.Classes
         /// Rounds to 2 decimals with halves going away from zero. For example, 2.345 becomes 2.35
         /// and -2.345 becomes -2.35, where banker's rounding would give 2.34.
         /// </summary>
-        internal static double ady(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
+        internal static double ArredondaDuasCasas(double v) => Math.Round(v, 2, MidpointRounding.AwayFromZero);
 
         public class produtosNF
         {

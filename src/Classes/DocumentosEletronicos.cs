@@ -69,7 +69,7 @@ namespace Principal.Classes
             decimal totProdutos = decimal.Parse(totalProdutos);
             decimal vDescTotal = decimal.Parse(descontoNota);
             decimal vOutroTotal = decimal.Parse(outrasDespesas);
-            decimal vFreteTotal = (decimal)(totalFrete);
+            decimal vFreteTotal = (decimal)totalFrete;
             decimal somaFrete = 0;
             string pdImprimirDescricaoCompletaProdutoNotaFiscal = pd.buscaParametroDinamico("IMPRIMIR_DESCRICAO_COMPLETA_PRODUTO_NOTA_FISCAL", codigoEmpresa, "NOTA_FISCAL", "IMPRIMIR A DESCRICAO COMPLETA DO PRODUTO NA NOTA FISCAL, VAI IMPRIMIR O QUE ESTÁ NO CAMPO DESCRICAO COMPLETA NA ABA OUTRAS INFORMACOES. S = SIM, N = NÃO. PADRÃO = N", "N");
             // The item list is shared state of the class, so it is cleared before it is filled
@@ -284,7 +284,6 @@ namespace Principal.Classes
                     conn.desconectar();
                 }
 
-                // AQUI MANTENHO SEU TRATAMENTO DE NÚMERO
                 string precoTotal = listaProdutosNF[ct].precoTotal.ToString("N2");
                 precoTotal = precoTotal.Replace(".", "");
                 precoTotal = precoTotal.Replace(',', '.');
@@ -499,7 +498,7 @@ namespace Principal.Classes
 
         }
 
-        // ===================== BASE CORRETA DO IBS/CBS =====================
+        // ===================== BASE DO IBS/CBS =====================
         private decimal CalcularBaseIBSCBS( decimal vProd, decimal vFrete, decimal vSeg, decimal vOutro, decimal vDesc, decimal vICMS, decimal vPIS, decimal vCOFINS, decimal vIS = 0.0m)
         {
             decimal valorBaseIBSCBS =
@@ -621,7 +620,7 @@ IF NOT EXISTS (
     SELECT 1
     FROM NotaFiscalD d
     WHERE d.CodNotaFiscalC = @CodNotaFiscalC
-      AND d.Codigo = @CodNotaFiscalD   -- <-- AJUSTE: se sua coluna chama CodNotaFiscalD, troque aqui
+      AND d.Codigo = @CodNotaFiscalD
 )
 BEGIN
     DELETE FROM NotaFiscalImpostos

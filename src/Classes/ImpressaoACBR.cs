@@ -411,15 +411,15 @@ namespace Principal.Classes
 
                             // If the customer has several open tickets for this company, only the
                             // balance of the last row read is printed.
-                            string consulta22 = "select Codigo, Saldo from TicketC where CodCliente = @codCliente and CodEmp = @codEmp and Status = 'A'";
-                            SqlCommand cmd22 = new SqlCommand(consulta22, conn.conectar());
-                            cmd22.Parameters.AddWithValue("@codCliente", listaPagamento[i].codCliente ?? "");
-                            cmd22.Parameters.AddWithValue("@codEmp", parametros.CodEmpresa.ToString());
+                            string consultaTicket = "select Codigo, Saldo from TicketC where CodCliente = @codCliente and CodEmp = @codEmp and Status = 'A'";
+                            SqlCommand cmdTicket = new SqlCommand(consultaTicket, conn.conectar());
+                            cmdTicket.Parameters.AddWithValue("@codCliente", listaPagamento[i].codCliente ?? "");
+                            cmdTicket.Parameters.AddWithValue("@codEmp", parametros.CodEmpresa.ToString());
                             conn.conectar();
-                            SqlDataReader dr22 = cmd22.ExecuteReader();
-                            if (dr22.HasRows) while (dr22.Read())
+                            SqlDataReader drTicket = cmdTicket.ExecuteReader();
+                            if (drTicket.HasRows) while (drTicket.Read())
                                 {
-                                    saldoRestante = float.Parse(dr22["Saldo"].ToString());
+                                    saldoRestante = float.Parse(drTicket["Saldo"].ToString());
                                 }
                             conn.desconectar();
 
