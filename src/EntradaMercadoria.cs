@@ -26,15 +26,12 @@ namespace Principal
             try
             {
                 // nota
-                string newcusto = custoNota;
-                decimal custofloatNota = Convert.ToDecimal(newcusto, CultureInfo.InvariantCulture);
+                decimal custoNotaDecimal = Convert.ToDecimal(custoNota, CultureInfo.InvariantCulture);
 
-                string qtdNota = quantidadeNota;
-                decimal quantidadeNotaDecimal = Convert.ToDecimal(qtdNota, CultureInfo.InvariantCulture);
+                decimal quantidadeNotaDecimal = Convert.ToDecimal(quantidadeNota, CultureInfo.InvariantCulture);
 
                 // insere o icms ST por item
-                string newist = icmsSTItem;
-                decimal icmsSt = Convert.ToDecimal(newist, CultureInfo.InvariantCulture);
+                decimal icmsSt = Convert.ToDecimal(icmsSTItem, CultureInfo.InvariantCulture);
                 decimal valorfundp = Convert.ToDecimal(fundoCombatePobresa, CultureInfo.InvariantCulture);
 
                 // insere o IPI por item
@@ -44,8 +41,7 @@ namespace Principal
                 decimal totalNoItem = Convert.ToDecimal(totalProduto, CultureInfo.InvariantCulture);
 
                 // insere o desconto caso haja
-                string descontoItem = descontoNota;
-                decimal descontoItemdecimal = Convert.ToDecimal(descontoItem, CultureInfo.InvariantCulture);
+                decimal descontoItemdecimal = Convert.ToDecimal(descontoNota, CultureInfo.InvariantCulture);
 
                 if (icmsSt > 0)
                     totalNoItem = totalNoItem + icmsSt;
@@ -55,8 +51,8 @@ namespace Principal
                     totalNoItem = totalNoItem - descontoItemdecimal;
 
                 // FCP is added to ST only after totalNoItem has been built, so the item total
-                // holds ST without FCP while the unit cost holds both. Line 281 subtracts
-                // valorfundp again to recover ST alone for the kit split.
+                // holds ST without FCP while the unit cost holds both. The kit split subtracts
+                // valorfundp again to recover ST alone.
                 icmsSt = icmsSt + valorfundp;
 
                 // ST+FCP and IPI are spread over the invoice quantity and added to the per-unit
@@ -64,14 +60,13 @@ namespace Principal
                 // invoice unit.
                 decimal icmsDividido = (icmsSt / quantidadeNotaDecimal);
                 if (icmsDividido > 0) // sempre q for maior q 0 o ValorIcmsSt do XML é o custo,se QTTE = 1
-                    custofloatNota += icmsDividido;
+                    custoNotaDecimal += icmsDividido;
 
                 decimal ipiDividido = (IPItem / quantidadeNotaDecimal);
                 if (ipiDividido > 0)
-                    custofloatNota += ipiDividido;
+                    custoNotaDecimal += ipiDividido;
 
-                string outrasdepesasNota = outrasdepesas;
-                decimal outrasdepesasNotadecimal = Convert.ToDecimal(outrasdepesasNota, CultureInfo.InvariantCulture);
+                decimal outrasdepesasNotadecimal = Convert.ToDecimal(outrasdepesas, CultureInfo.InvariantCulture);
 
                 // This parse uses the current culture, unlike the invariant-culture parses above.
                 decimal ipiNota = decimal.Parse(ipi);
@@ -114,7 +109,7 @@ namespace Principal
                             // expenses and discount over the stock quantity. Example: 12.00 per
                             // box of 12, 2 boxes (24 units), expenses 4.80, discount 2.40 gives
                             // 1.00 + 0.20 - 0.10 = 1.10.
-                            decimal custoatualizado = (custofloatNota / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada); // divide o valor do custo pela quantidade da embalagem
+                            decimal custoatualizado = (custoNotaDecimal / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada); // divide o valor do custo pela quantidade da embalagem
                             // Line total at the new cost, passed on for the margin calculation.
                             decimal custoatualizadoparcalculomargem = custoatualizado * quantidadeCompradaCalculada;
                             string idenProd = dados1["Codigo"].ToString();
@@ -170,7 +165,7 @@ namespace Principal
                     {
                         conn.desconectar();
 
-                        int codigoincount = Convert.ToInt32("0");
+                        int codigoProdutoEan = 0;
 
                         string sql2 = "select prd.Codigo, prd.Descricao, prd.Unidade, PermiteDecimal, prc.PrecoVenda, prc.PrecoVendaPrazo, prc.PrecoCusto, est.EstoqueAtual, prd.NCM, prd.CodTributacao" +
                             " from Produto as prd inner join ProdutoPreco prc on  prd.Codigo = prc.CodProduto inner join ProdutoEstoque est on est.CodProduto = prd.Codigo inner join EAN as en on en.CodProduto = prd.Codigo where en.EAN = @EAN" +
@@ -186,10 +181,10 @@ namespace Principal
                         {
                             dados2.Read();
                             decimal EstoqueAtual1 = decimal.Parse(dados2["EstoqueAtual"].ToString());
-                            codigoincount = int.Parse(dados2["Codigo"].ToString());
+                            codigoProdutoEan = int.Parse(dados2["Codigo"].ToString());
 
-                            // Reset before the dialog so line 191 reads only the packaging
-                            // quantity that this dialog sets.
+                            // Reset before the dialog so the packaging quantity read after it is
+                            // only the one that this dialog sets.
                             parametros.quantidadeembalagementrada = 0;
                             Aplicacoes.EmbalagemEntradaMercadoria frm = new Aplicacoes.EmbalagemEntradaMercadoria(dados2["Codigo"].ToString(),
                                 dados2["Descricao"].ToString(), codigonovofornecedor, novonomefornecedor, codigoprodutoNota, quantidadeNotaDecimal);
@@ -222,7 +217,7 @@ namespace Principal
                                 decimal QuantidadeEmbalagem = decimal.Parse(parametros.quantidadeembalagementrada.ToString()); // pega a quantidade da embalagem em banco
                                 decimal quantidadeCompradaCalculada = (QuantidadeEmbalagem * quantidadeNotaDecimal);//calcula a quantidade de itens no XML para jogar ao estoque
 
-                                decimal custoatualizado = (custofloatNota / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada);// divide o valor do custo pela quantidade da embalagem
+                                decimal custoatualizado = (custoNotaDecimal / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada);// divide o valor do custo pela quantidade da embalagem
                                 decimal custoatualizadoparcalculomargem = custoatualizado * quantidadeCompradaCalculada;
                                 decimal custoprodutofindb = decimal.Parse(dados2["PrecoCusto"].ToString());
                                 decimal precovendaprodutofindb = decimal.Parse(dados2["PrecoVenda"].ToString());
@@ -261,9 +256,9 @@ namespace Principal
                                 // Turns the formatted number into a dot-decimal string. In a
                                 // culture that groups with "." and uses "," for decimals, 1234.5
                                 // formats as "1.234,500" and becomes "1234.500".
-                                string nu5 = QuantidadeEmbalagem.ToString("N3");
-                                nu5 = nu5.Replace(".", "");
-                                nu5 = nu5.Replace(',', '.');
+                                string quantidadeEmbalagemSql = QuantidadeEmbalagem.ToString("N3");
+                                quantidadeEmbalagemSql = quantidadeEmbalagemSql.Replace(".", "");
+                                quantidadeEmbalagemSql = quantidadeEmbalagemSql.Replace(',', '.');
 
                                 // cadastrar fornecedor do rpoduto
                                 try
@@ -277,11 +272,11 @@ namespace Principal
                                     comando.CommandText = "INSERT INTO ProdutoFornecedor(CodProduto, CodProdutoFornecedor, CodFornecedor, NomeFornecedor, QuantidadeEmbalagem) VALUES (" +
                   "@CodProduto, @CodProdutoFornecedor, @CodFornecedor, @NomeFornecedor, @QuantidadeEmbalagem)";
                                     comando.Parameters.Clear();
-                                    comando.Parameters.AddWithValue("@CodProduto", codigoincount.ToString());
+                                    comando.Parameters.AddWithValue("@CodProduto", codigoProdutoEan.ToString());
                                     comando.Parameters.AddWithValue("@CodProdutoFornecedor", codigoprodutoNota ?? "");
                                     comando.Parameters.AddWithValue("@CodFornecedor", codigonovofornecedor ?? "");
                                     comando.Parameters.AddWithValue("@NomeFornecedor", novonomefornecedor ?? "");
-                                    comando.Parameters.AddWithValue("@QuantidadeEmbalagem", nu5);
+                                    comando.Parameters.AddWithValue("@QuantidadeEmbalagem", quantidadeEmbalagemSql);
                                     comando.ExecuteNonQuery();
                                     comando.Parameters.Clear();
                                     conn.desconectar();
@@ -303,9 +298,9 @@ namespace Principal
                         parametros.produtoconsumo = false;
 
                         VincularCadastrarProdutoEntradaMercadoria buscaprodutovincular = new VincularCadastrarProdutoEntradaMercadoria(codigoprodutoNota,
-                            nomeprodutoNota, codigodebarraNota, ncmNota, unidadeNota, custofloatNota, quantidadeNota,
+                            nomeprodutoNota, codigodebarraNota, ncmNota, unidadeNota, custoNotaDecimal, quantidadeNota,
                             codigonovofornecedor, novonomefornecedor, quantidadeNotaDecimal, cfop, permitirPular,
-                            custofloatNota * quantidadeNotaDecimal + outrasdepesasNotadecimal - descontoItemdecimal);
+                            custoNotaDecimal * quantidadeNotaDecimal + outrasdepesasNotadecimal - descontoItemdecimal);
 
                         buscaprodutovincular.ShowDialog();
 
@@ -320,7 +315,7 @@ namespace Principal
                         // A kit split returns its own result. Revincular from it makes the queue
                         // retry this item with the lookups skipped.
                         if (!buscaprodutovincular.cancelou && buscaprodutovincular.desmembrouKit)
-                            return ProcessarKitEntradaXml(buscaprodutovincular.ItensKit, custofloatNota * quantidadeNotaDecimal + outrasdepesasNotadecimal - descontoItemdecimal, descontoItemdecimal,
+                            return ProcessarKitEntradaXml(buscaprodutovincular.ItensKit, custoNotaDecimal * quantidadeNotaDecimal + outrasdepesasNotadecimal - descontoItemdecimal, descontoItemdecimal,
                                 baseIPI, valorIPI, baseICMS, valorICMS, cfop, cst, icmsSt - valorfundp, valorfundp,
                                 Convert.ToDecimal(custoNota, CultureInfo.InvariantCulture) * quantidadeNotaDecimal, codigoprodutoNota);
 
@@ -330,9 +325,9 @@ namespace Principal
                             {
                                 decimal valorPacote = buscaprodutovincular.QuantidadeEmbalagemDecimal;
                                 decimal quantidadeTotalItem = valorPacote * quantidadeNotaDecimal;
-                                // Same per-stock-unit cost as line 106, using the packaging
+                                // Same per-stock-unit cost as for a linked item, using the packaging
                                 // quantity typed in the dialog.
-                                decimal custoUnitarioProduto = custofloatNota / valorPacote +
+                                decimal custoUnitarioProduto = custoNotaDecimal / valorPacote +
                                     outrasdepesasNotadecimal / quantidadeTotalItem -
                                     descontoItemdecimal / quantidadeTotalItem;
                                 parametros.cadastrouproduto = false;
@@ -414,7 +409,7 @@ namespace Principal
                                     decimal QuantidadeEmbalagem = decimal.Parse(dados3["QuantidadeEmbalagem"].ToString()); // pega a quantidade da embalagem em banco
                                     decimal quantidadeCompradaCalculada = (QuantidadeEmbalagem * quantidadeNotaDecimal);//calcula a quantidade de itens no XML para jogar ao estoque
 
-                                    decimal custoatualizado = (custofloatNota / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada); // divide o valor do custo pela quantidade da embalagem
+                                    decimal custoatualizado = (custoNotaDecimal / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada); // divide o valor do custo pela quantidade da embalagem
                                     decimal custoatualizadoparcalculomargem = custoatualizado * quantidadeCompradaCalculada;
                                     string idenProd = dados3["Codigo"].ToString();
                                     decimal custoprodutofindb = decimal.Parse(dados3["PrecoCusto"].ToString());
@@ -509,7 +504,7 @@ namespace Principal
                     throw new InvalidOperationException("O total dos componentes difere do total do item XML.");
                 List<decimal> percentuais = componentes.Select(x => x.PercentualCusto).ToList();
                 // Percentages must add to exactly 100, because every tax and discount is split by
-                // them at line 447.
+                // them below.
                 if (percentuais.Sum() != 100m)
                     throw new InvalidOperationException("O rateio do kit deve totalizar 100%.");
                 decimal[] descontos = VincularCadastrarProdutoEntradaMercadoria.RatearValorKit(desconto, percentuais, 2);

@@ -469,10 +469,10 @@ public static class ImpressoraDanfeNfce
 
     private static RectangleF AreaBobina(int larguraMm, float margemDireitaExtraMm)
     {
-        // The fixed 2 mm margins on left, top and right match MargemLateralMm. The 10000 mm height
+        // MargemLateralMm on left, top and right. The 10000 mm height
         // means an area with no bottom limit, since the page is later sized to the measured
         // content. Example: 58 mm with no extra margin leaves 54 mm of width.
-        RectangleF area = new RectangleF(2F, 2F, larguraMm - 4F - margemDireitaExtraMm, 10000F);
+        RectangleF area = new RectangleF(MargemLateralMm, MargemLateralMm, larguraMm - 2 * MargemLateralMm - margemDireitaExtraMm, 10000F);
         // Every layout draws a TamanhoQrMm square, so a narrower column cannot hold the receipt.
         if (area.Width < TamanhoQrMm)
             throw new InvalidOperationException("Reduza a margem direita extra para caber o QR Code na bobina.");

@@ -347,7 +347,7 @@ namespace Principal
                     // characters goes through Substring unchanged.
                     if (NCMDes != "")
                         if (NCMDes.Length >= 150)
-                            NCMDes = NCMDes.ToString().Substring(0, 150);
+                            NCMDes = NCMDes.Substring(0, 150);
                     // Only the first character of the product-type combo text is saved. An empty
                     // combo text makes Remove throw.
                     string tiproduto = cmbTipoProduto.Text.Remove(1, (cmbTipoProduto.Text.Length - 1));
@@ -644,8 +644,8 @@ namespace Principal
                     // message; the product and everything written before it stay saved.
                     if (picImagemProduto.Image != null)
                     {
-                        byte[] pionter;
-                        pionter = edit.ImagemParaByte(picImagemProduto.Image);
+                        byte[] bytesImagem;
+                        bytesImagem = edit.ImagemParaByte(picImagemProduto.Image);
                         conn.desconectar();
                         string caminho = "update Produto set Imagem = @arte where Codigo = '" + codigoproduto + "' ";
                         try
@@ -655,7 +655,7 @@ namespace Principal
                             // The parameter is declared as "@Arte" while the SQL uses "@arte". SQL
                             // Server parameter names are not case-sensitive under the usual
                             // collations, so they match.
-                            cmd.Parameters.Add("@Arte", SqlDbType.Image, pionter.Length).Value = pionter;
+                            cmd.Parameters.Add("@Arte", SqlDbType.Image, bytesImagem.Length).Value = bytesImagem;
                             cmd.CommandText = caminho;
                             cmd.ExecuteNonQuery();
                         }
@@ -716,7 +716,7 @@ namespace Principal
 
                         DateTime dtini = Convert.ToDateTime(txbDataInicialPromocao.Text);
                         DateTime dtfim = txbDataFinalPromocao.Text == "" ? DateTime.MaxValue : Convert.ToDateTime(txbDataFinalPromocao.Text);
-                        int result = DateTime.Compare(Convert.ToDateTime(dtini), dtfim);
+                        int result = DateTime.Compare(dtini, dtfim);
                         // A positive Compare result means the start is after the end. Equal dates
                         // are accepted, which allows a one-day promotion.
                         if (result > 0)
@@ -728,9 +728,9 @@ namespace Principal
                     }
                     // Same conversion as on insert: the thousands dots are removed before the
                     // comma becomes the decimal point.
-                    string preposta = txbPrecoPromocao.Text;
-                    preposta = preposta.Replace(".", "");
-                    preposta = preposta.Replace(',', '.');
+                    string precoPromo = txbPrecoPromocao.Text;
+                    precoPromo = precoPromo.Replace(".", "");
+                    precoPromo = precoPromo.Replace(',', '.');
                     string precou = txbPrecoCusto.Text;
                     precou = precou.Replace(".", "");
                     precou = precou.Replace(',', '.');
@@ -877,7 +877,7 @@ namespace Principal
                     string NCMDes = txbDescricaoNCM.Text;
                     if (NCMDes != "")
                         if (NCMDes.Length >= 150)
-                            NCMDes = NCMDes.ToString().Substring(0, 150);
+                            NCMDes = NCMDes.Substring(0, 150);
                     string tiproduto = cmbTipoProduto.Text.Remove(1, (cmbTipoProduto.Text.Length - 1));
 
 
@@ -1013,12 +1013,12 @@ namespace Principal
                             for (int j = 1; j <= bq; j++)
                             {
                                 atualizaPreco(precou, precodv, precov,
-                                preposta, dataIniPromocao, dataFimPromocao, diferencaGelado, codPromo, int.Parse(txbCodigo.Text), j);
+                                precoPromo, dataIniPromocao, dataFimPromocao, diferencaGelado, codPromo, int.Parse(txbCodigo.Text), j);
                             }
                         }
                         else
                             atualizaPreco(precou, precodv, precov,
-                                preposta, dataIniPromocao, dataFimPromocao, diferencaGelado, codPromo, int.Parse(txbCodigo.Text), codigoempresa);
+                                precoPromo, dataIniPromocao, dataFimPromocao, diferencaGelado, codPromo, int.Parse(txbCodigo.Text), codigoempresa);
 
                         conn.desconectar();
                         conn.conectar();
@@ -1147,15 +1147,15 @@ namespace Principal
                         // picture in the form deletes it from the database.
                         if (picImagemProduto.Image != null)
                         {
-                            byte[] pionter;
-                            pionter = edit.ImagemParaByte(picImagemProduto.Image);
+                            byte[] bytesImagem;
+                            bytesImagem = edit.ImagemParaByte(picImagemProduto.Image);
                             conn.desconectar();
                             string caminho = "update Produto set Imagem = @arte where Codigo = @Codigo ";
                             try
                             {
                                 conn.conectar();
                                 SqlCommand cmd = new SqlCommand(caminho, conn.conectar());
-                                cmd.Parameters.Add("@Arte", SqlDbType.Image, pionter.Length).Value = pionter;
+                                cmd.Parameters.Add("@Arte", SqlDbType.Image, bytesImagem.Length).Value = bytesImagem;
                                 cmd.Parameters.AddWithValue("@Codigo", txbCodigo.Text);
                                 cmd.CommandText = caminho;
                                 cmd.ExecuteNonQuery();

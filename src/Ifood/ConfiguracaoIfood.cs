@@ -64,8 +64,8 @@ namespace Principal.Ifood
         string _cinddiSelected { get; set; }
 
         string _pedreiroDigitalReferenceSelected { get; set; }
-        string _uberEaTSSelected { get; set; }
-        string _aiqfomeSSelected { get; set; }
+        string _uberEatsSelected { get; set; }
+        string _aiqfomeSelected { get; set; }
         string _epadocaSelected { get; set; }
         string _b2foodSelected { get; set; }
         string _b2FoodToken { get; set; }
