@@ -337,11 +337,11 @@ namespace Principal.Classes
 
                 // The IBPTax base is the item value minus its discount plus other charges. Freight
                 // is not included.
-                decimal baseCalculo = decimal.Parse(listaProdutosNF[ct].precoTotal.ToString("N2")) - decimal.Parse(vDescItem.ToString()) + decimal.Parse(vOutroItem.ToString());
+                decimal baseCalculo = decimal.Parse(listaProdutosNF[ct].precoTotal.ToString("N2")) - vDescItem + vOutroItem;
                 decimal totalTributosIBPTax = (baseCalculo * iBPTaxAliqGeral) / 100;
                 // Only the combined value is rounded. The state and national parts add up
                 // unrounded into the note totals.
-                decimal valorTributosIBPTax = System.Math.Round(decimal.Parse(totalTributosIBPTax.ToString()), 2);
+                decimal valorTributosIBPTax = System.Math.Round(totalTributosIBPTax, 2);
                 decimal valorTributosIBPTaxEstadual = (baseCalculo * iBPTaxAliqEst) / 100;
                 totalTributacaEstadualNF += valorTributosIBPTaxEstadual;
                 decimal valorTributosIBPTaxNacional = (baseCalculo * iBPTaxAliqNac) / 100;
@@ -431,8 +431,8 @@ namespace Principal.Classes
                         QTrib = decimal.Parse(listaProdutosNF[ct].quantidade.ToString("N4")),
                         VUnTrib = decimal.Parse(listaProdutosNF[ct].precoUnitario.ToString("N4")),
                         IndTot = Unimake.Business.DFe.Servicos.SimNao.Sim,
-                        VDesc = double.Parse(vDescItem.ToString()),
-                        VOutro = double.Parse(vOutroItem.ToString()),
+                        VDesc = (double)vDescItem,
+                        VOutro = (double)vOutroItem,
                         CEST = listaProdutosNF[ct].CEST,
                         XPed = numeroPedidoCliente,
                         CBenef = CodigoBeneficioFiscal,
@@ -442,7 +442,7 @@ namespace Principal.Classes
                     InfAdProd = BuscaInformacaoProduto(InfAdProd,pdImprimirDescricaoCompletaProdutoNotaFiscal),
                     Imposto = new Unimake.Business.DFe.Xml.NFe.Imposto
                     {
-                        VTotTrib = double.Parse(valorTributosIBPTax.ToString()),
+                        VTotTrib = (double)valorTributosIBPTax,
                         ICMS = CriarICMS(
                                listaProdutosNF[ct].csosn,
                                double.Parse(listaProdutosNF[ct].baseICMSST.ToString("N2")),
@@ -462,7 +462,7 @@ namespace Principal.Classes
                         PIS = PIS(listaProdutosNF[ct].CSTPisCofins, Math.Round(valorPisEmpresa, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].precoTotal, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].valorICMS, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].valorICMSST, 2, MidpointRounding.AwayFromZero)),
                         COFINS = COFINS(listaProdutosNF[ct].CSTPisCofins, Math.Round(valorCofinsEmpresa, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].precoTotal, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].valorICMS, 2, MidpointRounding.AwayFromZero), Math.Round(listaProdutosNF[ct].valorICMSST, 2, MidpointRounding.AwayFromZero)),
                         IPI = IPI(listaProdutosNF[ct].CSTIPI, double.Parse(listaProdutosNF[ct].IPI.ToString("N2")), double.Parse(listaProdutosNF[ct].baseIPI.ToString("N2"))),
-                        IBSCBS = CriarIBSCBS(listaProdutosNF[ct].codCSTIBSCBS, listaProdutosNF[ct].codClassificacaoTributaria, double.Parse(valorBaseIBSCBS.ToString("N2")), double.Parse(aliquotaCBSEmpresa.ToString()), AliquotaIBSUF, aliqIBSMun, false, false, int.Parse(codigoNotaFiscalC), listaProdutosNF[ct].codigoNotaFiscalD, listaProdutosNF[ct].codigoProduto)
+                        IBSCBS = CriarIBSCBS(listaProdutosNF[ct].codCSTIBSCBS, listaProdutosNF[ct].codClassificacaoTributaria, double.Parse(valorBaseIBSCBS.ToString("N2")), (double)aliquotaCBSEmpresa, AliquotaIBSUF, aliqIBSMun, false, false, int.Parse(codigoNotaFiscalC), listaProdutosNF[ct].codigoNotaFiscalD, listaProdutosNF[ct].codigoProduto)
                     },
                     ImpostoDevol = CriarTribDevol(ct, finalidadeEmissao)
                 });
