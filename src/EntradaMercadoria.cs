@@ -214,7 +214,7 @@ namespace Principal
 
                                 // The packaging quantity comes from the dialog, not the database,
                                 // because this product has no link to the supplier yet.
-                                decimal QuantidadeEmbalagem = parametros.quantidadeembalagementrada; // pega a quantidade da embalagem em banco
+                                decimal QuantidadeEmbalagem = parametros.quantidadeembalagementrada;
                                 decimal quantidadeCompradaCalculada = (QuantidadeEmbalagem * quantidadeNotaDecimal);//calcula a quantidade de itens no XML para jogar ao estoque
 
                                 decimal custoatualizado = (custoNotaDecimal / QuantidadeEmbalagem) + (outrasdepesasNotadecimal / quantidadeCompradaCalculada) - (descontoItemdecimal / quantidadeCompradaCalculada);// divide o valor do custo pela quantidade da embalagem
